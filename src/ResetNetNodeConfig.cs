@@ -1,0 +1,11 @@
+namespace EMapCamCoverage
+{
+    //used to select proper network node config in XmlFileHandler and MoveAddEntityPrompt
+    internal enum ResetNetNodeConfig
+    {
+        None=0,
+        NoNetNode,
+        NewNetNode,
+        ExistingNetNode
+    }
+}
