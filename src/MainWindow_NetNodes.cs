@@ -10,7 +10,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Xml.Linq;
 
-using ACE;
 
 namespace EMapCamCoverage
 {

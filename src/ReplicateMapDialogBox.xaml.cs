@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System.IO;
 
 using EMapCamCoverage;
-using EMap0CamConfig;
 
 namespace EMapCamCoverage
 {

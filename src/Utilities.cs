@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using emapSubForms;
 using System.Windows.Media;
 using System.IO;
 using System.Drawing;
@@ -60,6 +59,12 @@ namespace EMapCamCoverage
         public static string SAVED_EMAP_FILE_BACKUP { get { return "SavedEmap-Server-*.bak"; } }
         public static string SAVED_VIEW_IN_JPG { get { return "SavedView-Map-{0}.jpg"; } }
         public static string EXPORT_MAP_INFO_IN_XML { get { return "EmapExported.xml"; } }
+        public static string KEY_VALUE_CAMERA_CHANNEL { get { return "Channel"; } }
+        public static string XML_ELEMENT_LAST_MAP_LOCATION { get { return "LastMapLocation"; } }
+        public static string XML_ELEMENT_MAP_LOCATION_STREET { get { return "Street"; } }
+        public static string XML_ELEMENT_MAP_LOCATION_CITY { get { return "City"; } }
+        public static string XML_ELEMENT_MAP_LOCATION_STATE_INDEX { get { return "StateIndex"; } }
+        public static string XML_ELEMENT_MAP_LOCATION_ZIP_CODE { get { return "Zip"; } }
         //<!> Do not touch after initial version released.
 
         public static string MAKEASELECTION { get { return "Make a selection to proceed"; } }
