@@ -105,7 +105,6 @@ namespace EMapCamCoverage
             origin = new Point(tt.X, tt.Y);
         }
 
-        private Point start;
         private void imageImport_MouseMove_Panning(object sender, MouseEventArgs e)
         {
             // Moves only pan while the left button holds capture; plain hovering does nothing.

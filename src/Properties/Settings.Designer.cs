@@ -12,5 +12,27 @@ namespace EMapCamCoverage.Properties
                 return defaultInstance;
             }
         }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("800")]
+        public int camCoverageCanvasWidth
+        {
+            get
+            {
+                return ((int)(this["camCoverageCanvasWidth"]));
+            }
+        }
+
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("600")]
+        public int camCoverageCanvasHeight
+        {
+            get
+            {
+                return ((int)(this["camCoverageCanvasHeight"]));
+            }
+        }
     }
 }
