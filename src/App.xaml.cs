@@ -23,6 +23,30 @@ namespace EMapCamCoverage
                   // exists.
                   ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
+                  // "-internal" opens the internal planning dialog instead of the welcome dialog:
+                  // a new map with a chosen number of channels, or a saved E-map file.
+                  if (e.Args.Length == 1 && e.Args[0] == "-internal")
+                  {
+                        Utilities.SavedDataFilePath = System.Environment.GetFolderPath(Utilities.COMMON_APPLICATION_FOLDER) + Utilities.EMAP_MAIN_FOLDER + Utilities.SAVEDFILE_DIRECTORY + "\\";
+                        InternalPlanning internalPlanning = new InternalPlanning();
+                        if (internalPlanning.ShowDialog() == true)
+                        {
+                              fromDesigner = true;
+                              isNewMap = internalPlanning.IsNewMap;
+                              numberOfChannels = internalPlanning.NumberOfChannels;
+                              loadedEMapFilename = internalPlanning.LoadedEMapFilePath;
+                              ShutdownMode = ShutdownMode.OnMainWindowClose;
+                              MainWindow mainWindow = new MainWindow(isNewMap, isNewServer, mapUID, fromDesigner, numberOfChannels, loadedEMapFilename, isModified);
+                              Current.MainWindow = mainWindow;
+                              mainWindow.Show();
+                        }
+                        else
+                        {
+                              Shutdown(-1);
+                        }
+                        return;
+                  }
+
                   WelcomeDialogBox welcomeDialog = new WelcomeDialogBox();
 
                   if (welcomeDialog != null)
@@ -37,8 +61,8 @@ namespace EMapCamCoverage
                                     isModified = welcomeDialog.HasServerInfoChanged;
                                     // From here closing the main window ends the application.
                                     ShutdownMode = ShutdownMode.OnMainWindowClose;
-                                    // fromDesigner, numberOfChannels and loadedEMapFilename are
-                                    // passed with their initial values.
+                                    // The welcome path passes fromDesigner, numberOfChannels and
+                                    // loadedEMapFilename with their initial values; "-internal" sets them.
                                     MainWindow mainWindow = new MainWindow(isNewMap, isNewServer, mapUID, fromDesigner, numberOfChannels, loadedEMapFilename, isModified);
                                     Current.MainWindow = mainWindow;
                                     mainWindow.Show();
