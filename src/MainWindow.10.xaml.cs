@@ -245,7 +245,7 @@ namespace EMapCamCoverage
             {
                 string caption = SAVE_CAM_REMINDER;
                 MessageBoxResult mbrOrder = MessageBox.Show(caption, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                currentCamTvi.IsSelected = false;
+                currentNetNodeTvi.IsSelected = false;
                 return;
             }
 
@@ -253,7 +253,7 @@ namespace EMapCamCoverage
             {
                 string caption = SAVE_NETNODE_REMINDER;
                 MessageBoxResult mbrOrder = MessageBox.Show(caption, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                currentCamTvi.IsSelected = false;
+                currentNetNodeTvi.IsSelected = false;
                 return;
             }
 
@@ -277,7 +277,7 @@ namespace EMapCamCoverage
                     string mapName = tbMapName.Text;
                     string caption = String.Format(SAVE_MAP_REMINDER, mapName);
                     MessageBoxResult mbrOrder = MessageBox.Show(caption, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    currentCamTvi.IsSelected = false;
+                    currentNetNodeTvi.IsSelected = false;
                     return;
                 }
             }

@@ -964,6 +964,7 @@ namespace EMapCamCoverage
                     fpPixelDimMatters = false;
                     viewSizeChanged = false;
                     isScaleApplied = false;
+                    isViewModified = false;
 
                     txtblkMapMoreDetailContent.Text = "";
                     txtblkMapMoreDetailContent.Visibility = Visibility.Collapsed;

@@ -547,9 +547,6 @@ namespace EMapCamCoverage
                     {
                         addCameraInCamInfoPane(ce);
                     }
-                    // currentListOfMaps was just rebuilt from the file, which may already contain
-                    // this map, so this Add can leave a second entry for it.
-                    currentListOfMaps.Add(currentMap);
 
                     FileInfo temp = new FileInfo(tempEmapFile);
 
@@ -800,10 +797,9 @@ namespace EMapCamCoverage
                     int indexCount = listOfControlIndexForConnectionsShownInMap.Count;
                     if (indexCount > 0)
                     {
-                        // Removing children by their stored indexes in ascending order shifts
-                        // later children down, so later indexes point one place too far for each
-                        // earlier removal.
-                        foreach (int index in listOfControlIndexForConnectionsShownInMap)
+                        // Children are removed from the highest stored index down, so each
+                        // removal leaves the lower stored indexes pointing at their lines.
+                        foreach (int index in listOfControlIndexForConnectionsShownInMap.OrderByDescending(idx => idx))
                         {
                             cvLayoutPane.Children.RemoveAt(index);
                         }

@@ -719,7 +719,7 @@ namespace EMapCamCoverage
                 }
                 else
                 {
-                    sortAddedEntityInfoTree(SwitchInfoTree, false);
+                    sortAddedEntityInfoTree(SwitchInfoTree, true);
                 }
             }
 
@@ -744,7 +744,7 @@ namespace EMapCamCoverage
                 }
                 else
                 {
-                    sortAddedEntityInfoTree(AntennaInfoTree, false);
+                    sortAddedEntityInfoTree(AntennaInfoTree, true);
                 }
             }
         }

@@ -181,6 +181,7 @@ namespace EMapCamCoverage
             fpPixelDimMatters = false;
             viewSizeChanged = false;
             isScaleApplied = false;
+            isViewModified = false;
 
             //Clean up text boxes for viewing client mouse/cam info
             txtblkMapMoreDetailContent.Text = "";

@@ -519,6 +519,7 @@ namespace EMapCamCoverage
                             fpPixelDimMatters = false;
                             viewSizeChanged = false;
                             isScaleApplied = false;
+                            isViewModified = false;
 
                             txtblkMapMoreDetailContent.Text = "";
                             txtblkMapMoreDetailContent.Visibility = System.Windows.Visibility.Collapsed;

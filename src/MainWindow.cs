@@ -184,12 +184,12 @@ namespace EMapCamCoverage
 
                 // remove antennas
                 emapElement.Descendants("AddedAntenna")
-                    .Where(addedAntennaElement => addedAntennaElement.Attribute("MapUID").Value == currentMapUid)
+                    .Where(addedAntennaElement => addedAntennaElement.Attribute("MapUid").Value == currentMapUid)
                     .Remove();
 
                 // remove switches
                 emapElement.Descendants("AddedSwitch")
-                    .Where(addedSwitchElement => addedSwitchElement.Attribute("MapUID").Value == currentMapUid)
+                    .Where(addedSwitchElement => addedSwitchElement.Attribute("MapUid").Value == currentMapUid)
                     .Remove();
 
                 emapElement.Save(xmlFile);

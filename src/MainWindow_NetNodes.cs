@@ -199,13 +199,13 @@ namespace EMapCamCoverage
                 switch (nnt)
                 {
                     case NetNodeType.SwitchNode:
-                        // An ID cast to int throws if the element is missing or not numeric; that
+                        // Reading the ID throws if the attribute is missing or not numeric; that
                         // case falls into the restart handler below.
-                        xmlEmap.Descendants("AddedSwitch").Where(se => (int)se.Element("switchId") == netNodeId).Remove();
+                        xmlEmap.Descendants("AddedSwitch").Where(se => Convert.ToInt32(se.Attribute("ID").Value) == netNodeId).Remove();
                         break;
 
                     case NetNodeType.AntennaNode:
-                        xmlEmap.Descendants("AddedAntenna").Where(ne => (int)ne.Element("antennaId") == netNodeId).Remove();
+                        xmlEmap.Descendants("AddedAntenna").Where(ne => Convert.ToInt32(ne.Attribute("ID").Value) == netNodeId).Remove();
                         break;
                     default: break;
                 }
@@ -851,11 +851,10 @@ namespace EMapCamCoverage
                 int numOfControlsInMaps = listOfControlIndexForConnectionsShownInMap.Count;
                 if (numOfControlsInMaps > 0)
                 {
-                    foreach (int index in listOfControlIndexForConnectionsShownInMap)
+                    foreach (int index in listOfControlIndexForConnectionsShownInMap.OrderByDescending(idx => idx))
                     {
                         // Each stored index was the child count just before a line was added, so
-                        // removing them in ascending order shifts later children down by one after
-                        // each removal.
+                        // removing them from the highest down leaves the lower indexes valid.
                         cvLayoutPane.Children.RemoveAt(index);
                     }
                 }

@@ -76,11 +76,12 @@ namespace EMapCamCoverage
             int width = sourceImage.PixelWidth;
             int height = sourceImage.PixelHeight;
 
-            // Assumes 4 bytes per pixel to match the Bgra32 format given to Create below; a source
-            // in another pixel format gets a buffer of the wrong size.
+            // The source is converted to Bgra32 first, so every pixel is 4 bytes and matches the
+            // Bgra32 format given to Create below whatever the source's own pixel format.
+            BitmapSource bgraSource = new FormatConvertedBitmap(sourceImage, System.Windows.Media.PixelFormats.Bgra32, null, 0);
             int stride = width * 4;
             byte[] pixelData = new byte[stride * height];
-            sourceImage.CopyPixels(pixelData, stride, 0);
+            bgraSource.CopyPixels(pixelData, stride, 0);
 
             // Same pixels, only the DPI changes, so the map keeps its pixel size while WPF lays it
             // out at a different physical size.
