@@ -219,7 +219,7 @@ namespace EMapCamCoverage
                 // Store UID of map entity to string form
                 string currentMapUid = emapElement.Element("Maps").Attribute("CurrentMap").Value;
 
-                // Antennas and switches that point at this map through MapUID are left in place
+                // Antennas and switches that point at this map through MapUid are left in place
                 // here. Net nodes are removed separately by
                 // removeAllNetNodeInCurrentMapFromXmlFile.
                 emapElement.Descendants("Map")
