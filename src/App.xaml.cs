@@ -23,6 +23,18 @@ namespace EMapCamCoverage
                   // exists.
                   ShutdownMode = ShutdownMode.OnExplicitShutdown;
 
+                  // Both starts end here once their dialog is confirmed.
+                  void showMainWindow()
+                  {
+                        // From here closing the main window ends the application.
+                        ShutdownMode = ShutdownMode.OnMainWindowClose;
+                        // The welcome path passes fromDesigner, numberOfChannels and
+                        // loadedEMapFilename with their initial values; "-internal" sets them.
+                        MainWindow mainWindow = new MainWindow(isNewMap, isNewServer, mapUID, fromDesigner, numberOfChannels, loadedEMapFilename, isModified);
+                        Current.MainWindow = mainWindow;
+                        mainWindow.Show();
+                  }
+
                   // "-internal" opens the internal planning dialog instead of the welcome dialog:
                   // a new map with a chosen number of channels, or a saved E-map file.
                   if (e.Args.Length == 1 && e.Args[0] == "-internal")
@@ -35,10 +47,7 @@ namespace EMapCamCoverage
                               isNewMap = internalPlanning.IsNewMap;
                               numberOfChannels = internalPlanning.NumberOfChannels;
                               loadedEMapFilename = internalPlanning.LoadedEMapFilePath;
-                              ShutdownMode = ShutdownMode.OnMainWindowClose;
-                              MainWindow mainWindow = new MainWindow(isNewMap, isNewServer, mapUID, fromDesigner, numberOfChannels, loadedEMapFilename, isModified);
-                              Current.MainWindow = mainWindow;
-                              mainWindow.Show();
+                              showMainWindow();
                         }
                         else
                         {
@@ -59,13 +68,7 @@ namespace EMapCamCoverage
                                     isNewServer = welcomeDialog.IsNewServer;
                                     mapUID = welcomeDialog.MapUID;
                                     isModified = welcomeDialog.HasServerInfoChanged;
-                                    // From here closing the main window ends the application.
-                                    ShutdownMode = ShutdownMode.OnMainWindowClose;
-                                    // The welcome path passes fromDesigner, numberOfChannels and
-                                    // loadedEMapFilename with their initial values; "-internal" sets them.
-                                    MainWindow mainWindow = new MainWindow(isNewMap, isNewServer, mapUID, fromDesigner, numberOfChannels, loadedEMapFilename, isModified);
-                                    Current.MainWindow = mainWindow;
-                                    mainWindow.Show();
+                                    showMainWindow();
                               }
                               else
                               {

@@ -164,7 +164,12 @@ namespace EMapCamCoverage
         private CameraEntity getCurrentCameraEntity()
         {
             CameraEntity cameraEntity = null;
-            // The cast throws if no channel is selected, because SelectedValue is then null.
+            // With no channel selected there is no camera to return, as for a channel with no
+            // camera on the current map.
+            if (cbChannelNumber.SelectedValue == null)
+            {
+                return cameraEntity;
+            }
             int channelNum = (int)cbChannelNumber.SelectedValue;
             List<CameraEntity> listOfCamera = new List<CameraEntity>();
             if (currentMap != null)

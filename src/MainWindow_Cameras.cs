@@ -204,7 +204,7 @@ namespace EMapCamCoverage
         private void btnEditCam_Click(object sender, RoutedEventArgs e)
         {
             // Edit and Delete are also enabled when no camera of the current map is selected.
-            if (cbChannelNumber.SelectedItem == null || getCurrentCameraEntity() == null)
+            if (getCurrentCameraEntity() == null)
             {
                 return;
             }
@@ -240,11 +240,12 @@ namespace EMapCamCoverage
 
         private void btnDeleteCam_Click(object sender, RoutedEventArgs e)
         {
-            if (cbChannelNumber.SelectedItem == null || getCurrentCameraEntity() == null)
+            CameraEntity selectedCamera = getCurrentCameraEntity();
+            if (selectedCamera == null)
             {
                 return;
             }
-            currentCameraEntity = getCurrentCameraEntity();
+            currentCameraEntity = selectedCamera;
             int camChannel = currentCameraEntity.CameraBasicInfo.Channel;
 
             if (MessageBox.Show(string.Format(DELETE_CAMERA_ICON_MESSAGETEXT, camChannel), "Confirmation",
@@ -358,17 +359,15 @@ namespace EMapCamCoverage
         /// </summary>
         private void cancelSaveCam()
         {
-            tabNetworkNode.IsEnabled = true;
-            cbChannelNumber.IsEnabled = true;
-            btnAddCam.Visibility = Visibility.Visible;
-            btnCancelAddCam.Visibility = Visibility.Collapsed;
+            // The part shared with an add before the drop; the placed or edited channel is not
+            // offered for Add again.
+            cancelAddCam();
+            btnAddCam.IsEnabled = false;
 
-            isAddingCam = false;
             isCamIconAdded = false;
             isEditingCam = false;
 
             gdCamIconConfig.Visibility = Visibility.Collapsed;
-            txtblkDropCamIconReminder.Visibility = Visibility.Collapsed;
             txtblkEditCamIconReminder.Visibility = Visibility.Collapsed;
 
             if (currentCameraEntity != null)
@@ -398,18 +397,6 @@ namespace EMapCamCoverage
                 currentCameraEntity = null;
             }
             originalCameraEntity = null;
-
-            disableCameraIconMoving();
-            cvLayoutPane.MouseLeftButtonDown -= new MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonDown_DropCameraIcon);
-            enableCanvasTransform();
-
-            if (!isMapBeingEdited)
-            {
-                btnAddNewMap.IsEnabled = true;
-                btnEdit.IsEnabled = true;
-                btnPrintMap.IsEnabled = true;
-                btnDeleteMap.IsEnabled = true;
-            }
         }
 
         /// <summary>
