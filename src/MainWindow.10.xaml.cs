@@ -858,8 +858,10 @@ namespace EMapCamCoverage
 
             if (originalNetNodeEntity != null)
             {
-                // Clear and reset the current net node entity before using the original net node entity               
+                // Clear and reset the current net node entity before using the original net node entity,
+                // which an Add begun with a node selected leaves in the list as well
                 currentMap.ListOfNetNode.Remove(currentNetNodeEntity);
+                currentMap.ListOfNetNode.Remove(originalNetNodeEntity);
 
                 // Use original net node entity
                 currentNetNodeEntity = originalNetNodeEntity;

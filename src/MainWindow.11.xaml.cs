@@ -53,7 +53,8 @@ namespace EMapCamCoverage
                         // switch id is not in use
                         txtblkNetNodeIdInUse.Visibility = Visibility.Hidden;
                         btnSaveNetNode.IsEnabled = true;
-                        
+                        if (isMapBeingEdited)
+                            btnSaveMap.IsEnabled = true;
 
                         // update switch number and save button icon in map
                         if (currentNetNodeEntity != null)
@@ -129,6 +130,8 @@ namespace EMapCamCoverage
                                 currentNetNodeEntity.NetNodeNumber = currentNetNodeNumber;
                                 displayNetNodeEntityInCanvas(currentNetNodeEntity, cvLayoutPane);
                                 btnSaveNetNode.IsEnabled = true;
+                                if (isMapBeingEdited)
+                                    btnSaveMap.IsEnabled = true;
                             }
                         }
                         else
@@ -350,6 +353,15 @@ namespace EMapCamCoverage
 
         private void sliderNetNodeIconSize_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            if (currentNetNodeEntity != null)
+            {
+                // As for cameras, the current icon and its number are rebuilt at the slider's scale.
+                currentNetNodeEntity.NetNodeIcon.ScaleFactor = sliderNetNodeIconSize.Value;
+                updateNetNodeIcon(currentNetNodeEntity, cvLayoutPane, true);
+                currentNetNodeEntity.NetNodeIcon = currentNetNodeIcon;
+                currentNetNodeEntity.NetNodeNumber = currentNetNodeNumber;
+                displayNetNodeEntityInCanvas(currentNetNodeEntity, cvLayoutPane);
+            }
         }
 
         /// <summary>

@@ -553,8 +553,8 @@ namespace EMapCamCoverage {
                 System.Windows.Point newLoc = new System.Windows.Point(origLoc.X + moveVec.X, origLoc.Y + moveVec.Y);
                 newLoc = updateIconNewLoc(newLoc, movingOffset);
                 movingIconStart = newLoc;
-                currentNetNodeIcon = new NetNodeIcon(newLoc, 1.0, true, currentNetNodeEntity.NetNodeType);
-                currentNetNodeNumber = new NetNodeNumber(currentNetNodeEntity.NetNodeNumber.NetNodeID, newLoc, 1.0, true, currentNetNodeEntity.NetNodeType);
+                currentNetNodeIcon = new NetNodeIcon(newLoc, currentNetNodeEntity.NetNodeIcon.ScaleFactor, true, currentNetNodeEntity.NetNodeType);
+                currentNetNodeNumber = new NetNodeNumber(currentNetNodeEntity.NetNodeNumber.NetNodeID, newLoc, currentNetNodeEntity.NetNodeIcon.ScaleFactor, true, currentNetNodeEntity.NetNodeType);
                 currentNetNodeEntity.Location = newLoc;
                 currentNetNodeEntity.NetNodeIcon = currentNetNodeIcon;
                 currentNetNodeEntity.NetNodeNumber = currentNetNodeNumber;

@@ -64,6 +64,9 @@ namespace EMapCamCoverage
                 this.tbNetNodeID.TextChanged -= tbNetNodeID_TextChanged;
                 this.tbNetNodeID.Text = currentNetNodeEntity.NetNodeNumber.NetNodeID.ToString();
                 this.tbNetNodeID.TextChanged += tbNetNodeID_TextChanged;
+                this.sliderNetNodeIconSize.ValueChanged -= sliderNetNodeIconSize_ValueChanged;
+                this.sliderNetNodeIconSize.Value = currentNetNodeEntity.NetNodeIcon.ScaleFactor;
+                this.sliderNetNodeIconSize.ValueChanged += sliderNetNodeIconSize_ValueChanged;
 
                 switch (currentNetNodeEntity.NetNodeType)
                 {
@@ -238,6 +241,8 @@ namespace EMapCamCoverage
             // Reminder: Since the reinitiation of coverage will inevitably lead to the refreshment of net node info tree,
             // both addition/edit and coverage relevant operations may impact on the effect of each other.
             // A warning meassage should be displayed to guard Add-then-Coverage and Coverage-then-Add sequencial operations
+            // A node highlighted in the tree by the save sets the mode of an existing node again.
+            this.currentResetNetNodeConfig = ResetNetNodeConfig.NewNetNode;
             saveChangesForNetNodes();
 
             disableNetNodeIconMoving();
@@ -263,7 +268,6 @@ namespace EMapCamCoverage
 
             this.isNetNodeIDChanged = false;
 
-            this.currentResetNetNodeConfig = ResetNetNodeConfig.NewNetNode;
             if (!this.isMapBeingEdited)
             {
                 saveChangesForSingleIcon(TabGroupIndex.NetNodeTab);
@@ -354,19 +358,8 @@ namespace EMapCamCoverage
                 isEditingNetNode = false;
                 gdNetNodeIconConfig.Visibility = Visibility.Hidden;
 
-                //Get entity pointer in LIST<NETNODEENTITY> in CURRENTMAP
-                NetNodeEntity originalNe = new NetNodeEntity();
-                foreach (NetNodeEntity ne in listOfNetNodes)
-                {
-                    // The lookup uses the ID from before editing, because the user may have
-                    // changed the ID while editing.
-                    if (ne.NetNodeNumber.NetNodeID == originalNetNodeEntity.NetNodeNumber.NetNodeID && ne.NetNodeType == currentNetNodeType)
-                    {
-                        originalNe = ne;
-                        break;
-                    }
-                }
-                currentMap.ListOfNetNode.Remove(originalNe);
+                // The edited entity itself is the one in the map list, whatever its ID now is.
+                currentMap.ListOfNetNode.Remove(currentNetNodeEntity);
 
                 // Save all changes for net node entity
                 currentNetNodeEntity.ModelName = tbNetNodeModel.Text;
@@ -493,6 +486,11 @@ namespace EMapCamCoverage
             {
                 tvi.IsSelected = false;
 
+                // The placeholder left in an emptied tree has no Tag: it is no entity and gets no handler.
+                if (tvi.Tag == null)
+                {
+                    continue;
+                }
                 if (isNetNodeTree)
                 {
                     tvi.Selected += tviNetNodeEntity_Selected;
@@ -650,10 +648,12 @@ namespace EMapCamCoverage
             if (isHighlighted)
             {
                 // The item is selected with its handler detached, so highlighting a newly added
-                // node does not run the selection logic.
+                // node does not run the selection logic; the node counts as selected all the same.
                 currentNetNodeTvi.Selected -= tviNetNodeEntity_Selected;
                 currentNetNodeTvi.IsSelected = true;
                 currentNetNodeTvi.Selected += tviNetNodeEntity_Selected;
+                currentSelectedNetNodeId = netNodeDisplayedId;
+                currentResetNetNodeConfig = ResetNetNodeConfig.ExistingNetNode;
             }
         }
 
