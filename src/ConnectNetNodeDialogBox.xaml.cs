@@ -419,6 +419,8 @@ namespace EMapCamCoverage
             // open.
             if (updateAddedConnectionsForNetNodeInXmlFile(netNodeItself, currentListOfEndpoints, tempEmapFile, mainWindow))
             {
+                // As on Cancel, the box's state is the choice, however it was set.
+                this.showConnections = cbxShowConnectionsInMapNow.IsChecked.Value;
                 if (currentListOfEndpoints.Count > 0)
                 {
                     // Callers read EnableShowConnections to know whether this node has any links

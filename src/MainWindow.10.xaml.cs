@@ -467,11 +467,11 @@ namespace EMapCamCoverage
                         updateCameraIconColor(ce, cvLayoutPane, false);
                         updateCameraNumber(ce, cvLayoutPane, false, ce.Orientation, false);
                     }
-                    displayCurrentMap(cvLayoutPane, false);
                     // This call still receives the entity from the previous selection.
                     // currentNetNodeEntity is only re-pointed to the node on the new map by the
-                    // loop that follows.
+                    // loop that follows. The new map then draws the connections shown on it.
                     displayConnectionsInCurrentMap(currentNetNodeEntity, false, true);
+                    displayCurrentMap(cvLayoutPane, false);
 
                     foreach (NetNodeEntity nne1 in currentMap.ListOfNetNode)
                     {

@@ -132,8 +132,6 @@ namespace EMapCamCoverage
             SwitchInfoTree.Tag = NetNodeType.SwitchNode;
             AntennaInfoTree.Tag = NetNodeType.AntennaNode;
 
-            listOfControlIndexForConnectionsShownInMap = new List<int>();
-
             // Starts as saved so that closing right after startup does not prompt; edits are
             // expected to clear this flag.
             isMapSaved = true;

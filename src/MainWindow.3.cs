@@ -250,9 +250,10 @@ namespace EMapCamCoverage
                 updateCameraNumber(movedCam, cvLayoutPane, false, movedCam.Orientation, false);
             }
 
-            displayCurrentMap(cvLayoutPane, false);
-
+            // The lines of the previous map go first; the new map then draws those shown.
             displayConnectionsInCurrentMap(currentNetNodeEntity, false, true);
+
+            displayCurrentMap(cvLayoutPane, false);
         }
 
         /// <summary>
@@ -451,9 +452,9 @@ namespace EMapCamCoverage
 
                     updateCurrentMapInXmlFile(tempEmapFile);
 
-                    displayCurrentMap(cvLayoutPane, false);
-
                     displayConnectionsInCurrentMap(currentNetNodeEntity, false, true);
+
+                    displayCurrentMap(cvLayoutPane, false);
                 }
                 else
                 {
@@ -703,6 +704,12 @@ namespace EMapCamCoverage
 
             // Draw network nodes on the corresponding location of map
             displayNetNodesInCurrentMap(cv, noHighlightedEntity);
+
+            // Draw the connections that are marked as shown; a new map has none yet
+            if (cv == cvLayoutPane && currentMap.ListOfConnections != null)
+            {
+                displayConnectionsInCurrentMap(null, true, false);
+            }
 
             #endregion
 

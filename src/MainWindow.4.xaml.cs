@@ -791,20 +791,10 @@ namespace EMapCamCoverage
             {
                 currentNetNodeEntity.ShowConnections = false;
                 
-                int childCount = cvLayoutPane.Children.Count;
-                if (childCount > 0)
+                // The connection lines are the canvas's only Line children.
+                foreach (System.Windows.Shapes.Line line in cvLayoutPane.Children.OfType<System.Windows.Shapes.Line>().ToList())
                 {
-                    int indexCount = listOfControlIndexForConnectionsShownInMap.Count;
-                    if (indexCount > 0)
-                    {
-                        // Children are removed from the highest stored index down, so each
-                        // removal leaves the lower stored indexes pointing at their lines.
-                        foreach (int index in listOfControlIndexForConnectionsShownInMap.OrderByDescending(idx => idx))
-                        {
-                            cvLayoutPane.Children.RemoveAt(index);
-                        }
-                        listOfControlIndexForConnectionsShownInMap = new List<int>();
-                    }
+                    cvLayoutPane.Children.Remove(line);
                 }
                 NetworkConnection nnc;
                 

@@ -306,8 +306,6 @@ namespace EMapCamCoverage
         bool isMapLegendAdded = false;
 
         
-        List<int> listOfControlIndexForConnectionsShownInMap;
-
         List<SwitchEntity> listOfSwitchesInCurrentMap;
 
         List<SwitchEntity> listOfSwitches;

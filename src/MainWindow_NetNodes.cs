@@ -606,7 +606,7 @@ namespace EMapCamCoverage
             itemShowConnections.Header = "Show Connections";
             itemShowConnections.Tag = nne;
             itemShowConnections.IsCheckable = true;
-            itemShowConnections.IsChecked = false;
+            itemShowConnections.IsChecked = nne.ShowConnections;
             itemShowConnections.Checked += showConnections_Checked;
             itemShowConnections.Unchecked +=showConnections_Unchecked;
             // Show Connections can only be chosen when the XML file already lists connections for
@@ -701,6 +701,7 @@ namespace EMapCamCoverage
 
                         // Update show-connections state of network node entity in xml file
                         XmlFileHandler.UpdateShowConnectionsInXmlFile(nne, connectNode.ShowConnections, true, tempEmapFile, this, backupSavedXmlFile);
+                        nne.ShowConnections = connectNode.ShowConnections;
 
                         // Update network node entity with no map saved status
 
@@ -737,6 +738,7 @@ namespace EMapCamCoverage
                             else
                             {
                                 updateConnectionsInMap(nne, false, ref currentMap);
+                                displayConnectionsInCurrentMap(null, false, true);
                                 miLastIndex.Unchecked -= showConnections_Unchecked;
                                 miLastIndex.IsChecked = false;
                                 miLastIndex.Unchecked += showConnections_Unchecked;
@@ -842,22 +844,11 @@ namespace EMapCamCoverage
         // @param For showOtherConnectionsInMap = true: Show all visible connections in current map
         // @param For showOtherConnectionsInMap = false: Show all connections in current map connected to  net node in caller 
         {
-            int numOfCanvasChildren = cvLayoutPane.Children.Count;
-
-            if (numOfCanvasChildren > 0)
+            // The connection lines are the canvas's only Line children, so all that are drawn are
+            // taken off, whatever was redrawn since.
+            foreach (System.Windows.Shapes.Line line in cvLayoutPane.Children.OfType<System.Windows.Shapes.Line>().ToList())
             {
-                // These indices are only valid while nothing else has been added to or removed
-                // from the canvas since the connection lines were drawn.
-                int numOfControlsInMaps = listOfControlIndexForConnectionsShownInMap.Count;
-                if (numOfControlsInMaps > 0)
-                {
-                    foreach (int index in listOfControlIndexForConnectionsShownInMap.OrderByDescending(idx => idx))
-                    {
-                        // Each stored index was the child count just before a line was added, so
-                        // removing them from the highest down leaves the lower indexes valid.
-                        cvLayoutPane.Children.RemoveAt(index);
-                    }
-                }
+                cvLayoutPane.Children.Remove(line);
             }
 
             if (hideAllConnectionsInMap)
@@ -869,10 +860,6 @@ namespace EMapCamCoverage
                     // Deselect the net node in treeview of its type 
                     deselectNetNodeTreeViewItems(false, nne.NetNodeNumber.NetNodeID, nne.NetNodeType);
                 }
-
-                // After a hide-all the list is reset even when nothing was removed, so later calls
-                // start with no recorded connection lines.
-                listOfControlIndexForConnectionsShownInMap = new List<int>();
             }
 
             else if (currentMap.ListOfConnections.Count > 0)
@@ -904,11 +891,6 @@ namespace EMapCamCoverage
                                     continue;
                                 }
                             }
-
-                            int kk = cvLayoutPane.Children.Count;
-                            // The line is about to be appended, so the current child count is the
-                            // index it will occupy in the canvas.
-                            listOfControlIndexForConnectionsShownInMap.Add(kk);
 
                             displayNetworkConnectionInCanvas(tempNc, ref cvLayoutPane);
                         }
