@@ -77,6 +77,8 @@ namespace EMapCamCoverage
                 }
                 else
                 {
+                    // An image floor plan is captured from imageImport, whatever was loaded before.
+                    isPdfLoaded = false;
                     bmi = Utilities.LoadBitmapImageFromUri(floorplanFileToSave, this, backupSavedXmlFile);
                     txtblkMapMoreDetailTitle.Text = "Floorplan source file:";
                     txtblkMapMoreDetailContent.Text = floorplanFileToSave;

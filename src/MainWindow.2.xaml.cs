@@ -536,8 +536,9 @@ namespace EMapCamCoverage
                         }
 
                         // The opened map is stored as CurrentMap so the next launch from inside
-                        // the recorder reopens it.
+                        // the recorder reopens it, and in the working copy that edits act on.
                         updateLastMapInXml(currentSavedEmapXml, currentMap.MapUid.ToString());
+                        updateLastMapInXml(tempEmapFile, currentMap.MapUid.ToString());
 
                         // The backup is taken last, so it includes the CurrentMap update and any
                         // export made just above.

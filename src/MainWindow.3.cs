@@ -934,6 +934,8 @@ namespace EMapCamCoverage
 
                     imageImport.Source = null;
                     imageImport.Visibility = Visibility.Visible;
+                    // A PDF shown in the browser goes with the view.
+                    isPdfLoaded = false;
 
                     // A new scale-then-translate group replaces the old one, so the zoom and pan
                     // of the deleted view are gone.

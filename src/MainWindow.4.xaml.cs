@@ -139,7 +139,11 @@ namespace EMapCamCoverage
             {
                 addMapInMapInfoPane(me);
             }
-            highlightCurrentMapInTree();
+            // With no current map (a new map being added) there is nothing to highlight.
+            if (currentMap != null)
+            {
+                highlightCurrentMapInTree();
+            }
         }
 
         /// <summary>
@@ -552,7 +556,9 @@ namespace EMapCamCoverage
 
                     if (emapInternal)
                     {
-                        savedEmapFile = currentSavedEmapXml;
+                        // A new map of an internal session has no loaded file: it is saved where
+                        // saveMapChanges saves it.
+                        savedEmapFile = isMapLoaded ? currentSavedEmapXml : savedFilePath + originalMapFileName;
                     }
                     else
                     {
@@ -571,7 +577,7 @@ namespace EMapCamCoverage
                         msg = string.Format(Utilities.MISSING_VALID_INFO_IN_XMLFILE, msg) + "\n" + Utilities.PROGRAM_RESTART_MESSAGE;
                         Utilities.RestartEmapForXmlFileExceptions(this, msg, Utilities.CAPTION_FOR_EXCEPTION_IN_XMLFILE, MessageBoxButton.OK, MessageBoxImage.Error, backupSavedXmlFile);
                     }
-                    if (emapInternal)
+                    if (emapInternal && isMapLoaded)
                     {
                         updateOriginalEmapFile();
                     }
@@ -610,7 +616,7 @@ namespace EMapCamCoverage
         }
 
         /// <summary>
-        /// Replaces the camera info list and the map list from the file as side effects. The return
+        /// Replaces the camera info, node and map lists from the file as side effects. The return
         /// value is the same as in checkAllCamsInMaps.
         /// </summary>
         private bool loadInfoFromXml(string xmlfile)
@@ -621,6 +627,8 @@ namespace EMapCamCoverage
             {
                 XElement doc = XElement.Load(xmlfile);
                 listOfCamBasicInfo = restoreListOfCameraBasicInfo(xmlfile);
+                // The maps take their nodes from listOfNetNodes, so it is read from the file first.
+                listOfNetNodes = restoreListOfNetNodesFromXmlFile(xmlfile);
                 currentListOfMaps = restoreListOfMapsFromXmlFile(xmlfile);
                 Dictionary<int, string> addedCameraInXml = XmlFileHandler.GetAddedCamsInfoInXmlFile(xmlfile, this, backupSavedXmlFile);
                 IEnumerable<XElement> listOfCamera = from cam in doc.Element("Cameras").Descendants("Camera")

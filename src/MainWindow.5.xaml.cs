@@ -103,6 +103,15 @@ namespace EMapCamCoverage {
                 // This string is built but not used further in this method.
                 string debugInfo = "\n imageTestW: " + imageImport.Width + "\n imageTestH: " + imageImport.Height;
 
+                // After a crop the view shown is imageCropped, which is saved at its cropped size.
+                System.Windows.Controls.Image viewShown = imageImport;
+                if (imageCropped.Visibility == Visibility.Visible) {
+                    viewShown = imageCropped;
+                    viewWidth = Math.Ceiling(sizeOfCroppedView.Width);
+                    viewHeight = Math.Ceiling(sizeOfCroppedView.Height);
+                    renderSize = new System.Windows.Size(viewWidth, viewHeight);
+                }
+
                 //necessary steps to resize panned and zoomed view in order to save it into a jpg file
                 Rect boundsA = new Rect(renderSize);//must use actual rendering size here
                 // The int casts are exact because renderSize was already rounded up with
@@ -110,9 +119,9 @@ namespace EMapCamCoverage {
                 RenderTargetBitmap rtb = new RenderTargetBitmap((int)boundsA.Width, (int)boundsA.Height, dpi, imgDPI, PixelFormats.Default);
                 // Measure and Arrange at the capture size lay the image out at the origin so
                 // Render draws the whole view into the bitmap.
-                imageImport.Measure(renderSize);
-                imageImport.Arrange(boundsA);
-                rtb.Render(imageImport);
+                viewShown.Measure(renderSize);
+                viewShown.Arrange(boundsA);
+                rtb.Render(viewShown);
 
                 // Offsets that center the view in bdPanZoomPane, e.g. pane width 1000 and view
                 // width 800 give X = 100; a view larger than the pane gives a negative offset.
@@ -122,7 +131,7 @@ namespace EMapCamCoverage {
                 Rect rect = new Rect(new System.Windows.Point(imageImportClippedTempX, imageImportClippedTempY), renderSize); //the desired image Width & Height
                 // Re-arranging puts the image back centered in the pane after it was arranged at
                 // the origin for the capture.
-                imageImport.Arrange(rect);//restore to the original desired Width&Height
+                viewShown.Arrange(rect);//restore to the original desired Width&Height
 
                 //write into .jpg output file
                 string jpgOutputFileName = picDialog.FileName;

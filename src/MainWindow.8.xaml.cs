@@ -283,6 +283,11 @@ namespace EMapCamCoverage
                 addingNewMap = false;
                 expandInfoPanes();
                 canvasTransform();
+
+                // The cancel is done and raised no tree selection: the user's next one counts. The
+                // abandoned view's modify pane goes too.
+                cancelAddingNewMap = false;
+                gbModifyViewPane.Visibility = Visibility.Collapsed;
             }
         }
 
@@ -339,32 +344,7 @@ namespace EMapCamCoverage
                 }
             }
 
-            // Icon moves are finished and committed before saveMapChanges copies the temp file, so
-            // the saved file includes them.
-            if (isAddingCam || isEditingCam)
-            {
-                disableCameraIconMoving();
-
-                movingIconStart = new Point(0, 0);
-                movingOffset = new Point(0, 0);
-
-                //Restore canvas panning/zooming
-                enableCanvasTransform();
-
-                saveChangesForCameras();
-            }
-            if (isAddingNetNode || isEditingNetNode)
-            {
-                disableNetNodeIconMoving();
-
-                movingIconStart = new Point(0, 0);
-                movingOffset = new Point(0, 0);
-
-                //Restore canvas panning/zooming
-                enableCanvasTransform();
-
-                saveChangesForNetNodes();
-            }
+            commitIconsBeingAddedOrEdited();
             //Update GroupBox
             if (btnCancelEdit.IsEnabled)
             {
@@ -442,6 +422,36 @@ namespace EMapCamCoverage
             else
             {
                 btnSaveMap.IsEnabled = true;
+            }
+        }
+
+        private void commitIconsBeingAddedOrEdited()
+        {
+            // Icon moves are finished and committed before saveMapChanges copies the temp file, so
+            // the saved file includes them.
+            if (isAddingCam || isEditingCam)
+            {
+                disableCameraIconMoving();
+
+                movingIconStart = new Point(0, 0);
+                movingOffset = new Point(0, 0);
+
+                //Restore canvas panning/zooming
+                enableCanvasTransform();
+
+                saveChangesForCameras();
+            }
+            if (isAddingNetNode || isEditingNetNode)
+            {
+                disableNetNodeIconMoving();
+
+                movingIconStart = new Point(0, 0);
+                movingOffset = new Point(0, 0);
+
+                //Restore canvas panning/zooming
+                enableCanvasTransform();
+
+                saveChangesForNetNodes();
             }
         }
 

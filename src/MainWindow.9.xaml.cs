@@ -402,6 +402,9 @@ namespace EMapCamCoverage
                         // the export and the final message.
                         currentListOfMaps.Remove(currentMap);
                         currentMap = null;
+                        // The deleted map's camera and node go with it.
+                        currentCameraEntity = null;
+                        currentNetNodeEntity = null;
 
                         #region Copying temp data file into saved one
 
@@ -723,6 +726,8 @@ namespace EMapCamCoverage
                 switch (result)
                 {
                     case MessageBoxResult.Yes:
+                        // As on Save Map, a camera or node being added or edited is committed first.
+                        commitIconsBeingAddedOrEdited();
                         // The internal XML file is written only after saveMapChanges succeeds, so
                         // a failed save never replaces it.
                         isMapSaved = saveMapChanges(true, mapNameChanged);

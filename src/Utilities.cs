@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Collections.Generic;
 using Microsoft.Win32;
 using System.Reflection;
+using System.Linq;
 using System.Xml.Linq;
 using System.Windows.Controls;
 
@@ -384,8 +385,8 @@ namespace EMapCamCoverage
                 x.Delete();
             }
 
-            //restart EmapDVR
-            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+            //restart EmapDVR with the arguments it was started with
+            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, string.Join(" ", Environment.GetCommandLineArgs().Skip(1)));
             Environment.Exit(0);
         }
 
@@ -410,8 +411,8 @@ namespace EMapCamCoverage
                             // The backup is deleted only after the user presses OK; any other
                             // answer returns to the caller without restarting.
                             System.IO.File.Delete(backupDataFile);
-                            //restart EmapDVR
-                            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location);
+                            //restart EmapDVR with the arguments it was started with
+                            System.Diagnostics.Process.Start(Application.ResourceAssembly.Location, string.Join(" ", Environment.GetCommandLineArgs().Skip(1)));
                             Environment.Exit(0);
                             break;
                         default:
