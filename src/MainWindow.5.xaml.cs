@@ -295,6 +295,8 @@ namespace EMapCamCoverage {
         }//end of disableCanvasTransform
 
         private void enableCanvasTransform() {
+            // Detached first, so that two calls in a row still attach each handler once.
+            disableCanvasTransform();
             cvLayoutPane.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonDown);
             cvLayoutPane.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonUp);
             cvLayoutPane.MouseMove += new System.Windows.Input.MouseEventHandler(cvLayoutPane_MouseMove);

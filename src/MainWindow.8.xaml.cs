@@ -382,6 +382,8 @@ namespace EMapCamCoverage
                 tabGroup.SelectedIndex = 0;
                 tabGroup.IsEnabled = true;
                 isMapBeingEdited = false;
+                // Add is offered only while a map is edited.
+                btnAddCam.IsEnabled = false;
 
                 //Restore initial state of ChannelSelection for camera management
                 currentSelectedCamChannel = 0;

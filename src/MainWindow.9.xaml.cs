@@ -241,7 +241,9 @@ namespace EMapCamCoverage
                 cbChannelNumber.SelectionChanged += cbChannelNumber_SelectionChanged;
 
                 isCameraEditable = true;
-                readyCameraIcon();
+                // The pick counts as a pick during an edit: a camera of this map gets ready, one on
+                // no map can be added.
+                cbChannelNumber_SelectionChanged(cbChannelNumber, null);
 
                 btnEditCam.IsEnabled = true;
                 btnDeleteCam.IsEnabled = true;
@@ -286,6 +288,8 @@ namespace EMapCamCoverage
             isCameraEditable = false;
             isNetNodeEditable = false;
             isMapBeingEdited = false;
+            // Add is offered only while a map is edited.
+            btnAddCam.IsEnabled = false;
             tbMapName.IsEnabled = false;
             btnCancelEdit.Visibility = Visibility.Collapsed;
             btnSaveMap.IsEnabled = false;

@@ -33,6 +33,10 @@ namespace EMapCamCoverage
             txtblkCamNameContent.Text = currentCamBasicInfo.Name;
             txtblkCamModelContent.Text = currentCamBasicInfo.Model;
             txtblkCamIPContent.Text = currentCamBasicInfo.IP;
+            // The text boxes that internal mode opens for editing show the picked camera too.
+            tbCamName.Text = currentCamBasicInfo.Name;
+            tbCamModel.Text = currentCamBasicInfo.Model;
+            tbCamIP.Text = currentCamBasicInfo.IP;
             gbCamDetail.Visibility = Visibility.Visible;
 
             if (currentCamBasicInfo.IsInMap)
@@ -82,7 +86,8 @@ namespace EMapCamCoverage
             {
                 return;
             }
-            currentCamBasicInfo = currentCameraEntity.CameraBasicInfo;
+            // The list's entry for the channel, which Delete resets and a new Add builds on.
+            currentCamBasicInfo = listOfCamBasicInfo.Find(cbi => cbi.Channel == currentCameraEntity.CameraBasicInfo.Channel);
 
             updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
             updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
@@ -183,7 +188,8 @@ namespace EMapCamCoverage
             tabNetworkNode.IsEnabled = true;
 
             btnAddCam.Visibility = Visibility.Visible;
-            btnAddCam.IsEnabled = true;
+            // Add is offered only while a map is edited.
+            btnAddCam.IsEnabled = isMapBeingEdited;
             btnCancelAddCam.Visibility = Visibility.Collapsed;
 
             isAddingCam = false;
@@ -256,7 +262,7 @@ namespace EMapCamCoverage
 
             btnDeleteCam.IsEnabled = false;
             btnEditCam.IsEnabled = false;
-            btnAddCam.IsEnabled = true;
+            btnAddCam.IsEnabled = isMapBeingEdited;
             isAddingCam = false;
             isEditingCam = false;
 
