@@ -893,7 +893,15 @@ namespace EMapCamCoverage
             disableNetNodeIconMoving();
             enableCanvasTransform();
 
-            // The map buttons come back only when no map edit is still in progress.
+            enableMapButtonsUnlessMapIsEdited();
+        }
+
+        /// <summary>
+        /// The map buttons that an add or edit turned off come back only when no map edit is still
+        /// in progress.
+        /// </summary>
+        private void enableMapButtonsUnlessMapIsEdited()
+        {
             if (!isMapBeingEdited)
             {
                 btnAddNewMap.IsEnabled = true;

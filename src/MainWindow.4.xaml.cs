@@ -799,11 +799,7 @@ namespace EMapCamCoverage
             {
                 currentNetNodeEntity.ShowConnections = false;
                 
-                // The connection lines are the canvas's only Line children.
-                foreach (System.Windows.Shapes.Line line in cvLayoutPane.Children.OfType<System.Windows.Shapes.Line>().ToList())
-                {
-                    cvLayoutPane.Children.Remove(line);
-                }
+                removeConnectionLinesFromCanvas();
                 NetworkConnection nnc;
                 
                 if(currentMap != null && currentMap.ListOfConnections != null)

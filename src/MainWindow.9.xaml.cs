@@ -923,15 +923,7 @@ namespace EMapCamCoverage
             disableNetNodeIconMoving();
             enableCanvasTransform();
             txtblkDropNetNodeIconReminder.Visibility = Visibility.Collapsed;
-
-            // The map buttons that btnAddNetNode_Click turned off come back unless a map edit goes on.
-            if (!isMapBeingEdited)
-            {
-                btnAddNewMap.IsEnabled = true;
-                btnEdit.IsEnabled = true;
-                btnPrintMap.IsEnabled = true;
-                btnDeleteMap.IsEnabled = true;
-            }
+            enableMapButtonsUnlessMapIsEdited();
         }
         #endregion
 

@@ -197,14 +197,7 @@ namespace EMapCamCoverage
             disableCameraIconMoving();
             enableCanvasTransform();
             txtblkDropCamIconReminder.Visibility = Visibility.Collapsed;
-
-            if (!isMapBeingEdited)
-            {
-                btnAddNewMap.IsEnabled = true;
-                btnEdit.IsEnabled = true;
-                btnPrintMap.IsEnabled = true;
-                btnDeleteMap.IsEnabled = true;
-            }
+            enableMapButtonsUnlessMapIsEdited();
         }
 
         private void btnEditCam_Click(object sender, RoutedEventArgs e)

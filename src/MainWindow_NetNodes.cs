@@ -840,16 +840,23 @@ namespace EMapCamCoverage
             }
         }
 
-        private void displayConnectionsInCurrentMap(NetNodeEntity nne, bool showOtherConnectionsInMap, bool hideAllConnectionsInMap)
-        // @param For showOtherConnectionsInMap = true: Show all visible connections in current map
-        // @param For showOtherConnectionsInMap = false: Show all connections in current map connected to  net node in caller 
+        /// <summary>
+        /// The connection lines are the canvas's only Line children, so all that are drawn are taken
+        /// off, whatever was redrawn since.
+        /// </summary>
+        private void removeConnectionLinesFromCanvas()
         {
-            // The connection lines are the canvas's only Line children, so all that are drawn are
-            // taken off, whatever was redrawn since.
             foreach (System.Windows.Shapes.Line line in cvLayoutPane.Children.OfType<System.Windows.Shapes.Line>().ToList())
             {
                 cvLayoutPane.Children.Remove(line);
             }
+        }
+
+        private void displayConnectionsInCurrentMap(NetNodeEntity nne, bool showOtherConnectionsInMap, bool hideAllConnectionsInMap)
+        // @param For showOtherConnectionsInMap = true: Show all visible connections in current map
+        // @param For showOtherConnectionsInMap = false: Show all connections in current map connected to  net node in caller 
+        {
+            removeConnectionLinesFromCanvas();
 
             if (hideAllConnectionsInMap)
             {
