@@ -272,8 +272,8 @@ namespace EMapCamCoverage {
         #region Set up & Modify&Update Captured Map Image View Parameters  
         /// <summary>
         /// Builds a TransformGroup with only a translate, so the canvas can be panned but not
-        /// scaled, and attaches the pan handlers; pairing it with enableCanvasTransform subscribes
-        /// the handlers twice.
+        /// scaled, and attaches the pan handlers without detaching them first, so they are
+        /// attached twice only if they already were; enableCanvasTransform detaches them first.
         /// </summary>
         private void canvasTransform() { //perform View transformation and reverse calculation later
             // Add TransformGroup

@@ -221,6 +221,7 @@ namespace EMapCamCoverage
             {
                 removeCameraEntityFromLayoutCanvas();
                 removeNetNodeEntityFromLayoutCanvas();
+                removeConnectionLinesFromCanvas();
                 currentMap = null;
             }
             deselectMapTreeViewItems(true, string.Empty);
@@ -266,10 +267,10 @@ namespace EMapCamCoverage
                 resetChannelSelection(true);
                 tabGroup.SelectedIndex = 0;
 
-                // Rebuilds the saved-file path from this server's UID and reloads from it. If the
-                // reload fails there is no map left to delete, print or restyle, so only adding a
-                // new map stays enabled.
-                savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, currentVideoServer.VServerUid.ToString());
+                // Reloads from the saved file that New Map wrote through saveCurrentTempMapFile,
+                // named by the same rule. If the reload fails there is no map left to delete, print
+                // or restyle, so only adding a new map stays enabled.
+                savedEmapFile = getSavedEmapFile();
                 if(!reloadFromSavedMapFile(savedEmapFile))
                 {
                     btnDeleteMap.IsEnabled = false;
@@ -839,26 +840,7 @@ namespace EMapCamCoverage
 
                 FileInfo existedTempMapFile = new FileInfo(tempEmapFile);
                 //Copy/Overwrite edited/created map information file to saved folder
-                if (emapInternal)
-                {
-                    if (isMapLoaded)
-                    {
-                        // Strips the last four characters, assumed to be the extension, from the
-                        // loaded map file's name, then puts the base name into the save-file
-                        // template. Example: a name of 10 characters keeps the first 6.
-                        savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP,
-                                                      originalMapFileName.Substring(0, originalMapFileName.Length - 4));
-                    }
-                    else
-                    {
-                        savedEmapFile = savedFilePath + originalMapFileName;
-                    }
-                }
-                else
-                {
-                    savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP,
-                                                  currentVideoServer.VServerUid.ToString());
-                }
+                savedEmapFile = getSavedEmapFile();
                 saveProcess = "Copying temp file to saved map file path...";
                 try
                 {

@@ -143,6 +143,25 @@ namespace EMapCamCoverage
         #endregion
 
         #region Edit map
+        /// <summary>
+        /// The saved file of the session: an internal session names it after the loaded file, or
+        /// takes the new file's name as it is; otherwise it is named after the server's UID.
+        /// </summary>
+        private string getSavedEmapFile()
+        {
+            if (emapInternal)
+            {
+                if (isMapLoaded)
+                {
+                    // Strips the last four characters, assumed to be the extension, from the
+                    // loaded map file's name, then puts the base name into the save-file template.
+                    return string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, originalMapFileName.Substring(0, originalMapFileName.Length - 4));
+                }
+                return savedFilePath + originalMapFileName;
+            }
+            return string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, currentVideoServer.VServerUid.ToString());
+        }
+
         private void saveCurrentTempMapFile()
         {
             string phrase = "Data file is not available to operate on.";
@@ -153,21 +172,7 @@ namespace EMapCamCoverage
             {
                 FileInfo tempFile = new FileInfo(tempEmapFile);
 
-                if (emapInternal)
-                {
-                    if (isMapLoaded)
-                    {
-                        savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, originalMapFileName.Substring(0, originalMapFileName.Length - 4));
-                    }
-                    else
-                    {
-                        savedEmapFile = savedFilePath + originalMapFileName;
-                    }
-                }
-                else
-                {
-                    savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, currentVideoServer.VServerUid.ToString());
-                }
+                savedEmapFile = getSavedEmapFile();
 
                 phrase = "Copying temp file to saved version.";
                 try
@@ -293,8 +298,8 @@ namespace EMapCamCoverage
             tbMapName.IsEnabled = false;
             btnCancelEdit.Visibility = Visibility.Collapsed;
             btnSaveMap.IsEnabled = false;
-            // Adding a camera whose icon was never dropped is undone first, then any pending
-            // camera add or edit is cancelled.
+            // Adding a camera or node whose icon was never dropped is undone first, then any
+            // pending camera or node add or edit is cancelled.
             if (isAddingCam == true && !isCamIconAdded)
             {
                 cancelAddCam();
@@ -302,6 +307,14 @@ namespace EMapCamCoverage
             if (isAddingCam == true || isEditingCam == true)
             {
                 cancelSaveCam();
+            }
+            if (isAddingNetNode && !isNetNodeAdded)
+            {
+                cancelAddNetNode();
+            }
+            if (isAddingNetNode || isEditingNetNode)
+            {
+                btnCancelSaveNetNode_Click(btnCancelSaveNetNode, null);
             }
             mapNameChanged = false;
 
@@ -329,6 +342,18 @@ namespace EMapCamCoverage
 
 
         #endregion
+
+        /// <summary>
+        /// Lets go of the current camera and node, which a reload or a deleted map leaves behind,
+        /// and puts the node tab back with no node chosen, so its Edit and Delete are gone too.
+        /// </summary>
+        private void releaseCurrentEntities()
+        {
+            currentCameraEntity = null;
+            currentNetNodeEntity = null;
+            currentResetNetNodeConfig = ResetNetNodeConfig.NoNetNode;
+            resetNetNodeConfig();
+        }
 
         #region Delete map
         private void btnDeleteMap_Click(object sender, RoutedEventArgs e)
@@ -407,28 +432,13 @@ namespace EMapCamCoverage
                         currentListOfMaps.Remove(currentMap);
                         currentMap = null;
                         // The deleted map's camera and node go with it.
-                        currentCameraEntity = null;
-                        currentNetNodeEntity = null;
+                        releaseCurrentEntities();
 
                         #region Copying temp data file into saved one
 
                         // Same saved-file naming rule as when the temp file is saved before
                         // editing.
-                        if (emapInternal)
-                        {
-                            if (isMapLoaded)
-                            {
-                                savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, originalMapFileName.Substring(0, originalMapFileName.Length - 4));
-                            }
-                            else
-                            {
-                                savedEmapFile = savedFilePath + originalMapFileName;
-                            }
-                        }
-                        else
-                        {
-                            savedEmapFile = string.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, currentVideoServer.VServerUid.ToString());
-                        }
+                        savedEmapFile = getSavedEmapFile();
 
                         // The saved file is overwritten only if it already exists; a map that was
                         // never saved gets no saved file here.
@@ -586,6 +596,8 @@ namespace EMapCamCoverage
                             expandInfoPanes();
                             isCameraEditable = false;
                             isMapBeingEdited = false;
+                            // Add is offered only while a map is edited.
+                            btnAddCam.IsEnabled = false;
                             tabGroup.SelectedIndex = 0;
                             isViewCaptured = false;
                             spCamInMapMsg.Visibility = System.Windows.Visibility.Collapsed;

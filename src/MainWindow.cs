@@ -511,6 +511,8 @@ namespace EMapCamCoverage
             bool bl = false;
 
             allCamsInMaps = loadSavedInfoFromSavedEmapFile(savedEmapFile);
+            // The reload made new camera and node objects, so the old ones are let go.
+            releaseCurrentEntities();
 
             currentMapUidStr = getCurrentMapUidStr(savedEmapFile);
 
