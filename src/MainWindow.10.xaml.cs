@@ -38,6 +38,7 @@ namespace EMapCamCoverage
                 return;
             }
 
+            nne = getNetNodeEntityInCurrentMap(nne);
             currentNetNodeEntity = nne;
             currentNetNodeEntity.ShowConnections = true;
 
@@ -93,6 +94,7 @@ namespace EMapCamCoverage
                 MessageBoxResult mbrOk = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            nne = getNetNodeEntityInCurrentMap(nne);
 
             // The file is updated before the map so that the map redraw reads the hidden state.
             XmlFileHandler.
@@ -216,6 +218,15 @@ namespace EMapCamCoverage
             }
 
             return nne;
+        }
+
+        /// <summary>
+        /// A menu's Tag keeps the node object its item was built with, which a cancelled edit or a
+        /// replicate replaces: the map's own entity of that type and ID is used, else the Tag's.
+        /// </summary>
+        private NetNodeEntity getNetNodeEntityInCurrentMap(NetNodeEntity nne)
+        {
+            return currentMap.ListOfNetNode.Find(entity => entity.NetNodeType == nne.NetNodeType && entity.NetNodeNumber.NetNodeID == nne.NetNodeNumber.NetNodeID) ?? nne;
         }
 
         private void tviNetNodeEntity_Selected(object sender, RoutedEventArgs e)
@@ -838,6 +849,10 @@ namespace EMapCamCoverage
             btnAddNetNode.IsEnabled = true;
             btnEditNetNode.IsEnabled = true;
             btnDeleteNetNode.IsEnabled = true;
+            // A refused ID turned the saves off; the cancelled ID no longer counts.
+            btnSaveNetNode.IsEnabled = true;
+            if (isMapBeingEdited)
+                btnSaveMap.IsEnabled = true;
 
             isAddingNetNode = false;
             isNetNodeAdded = false;

@@ -515,6 +515,8 @@ namespace EMapCamCoverage
                     // Maps and camera info are reloaded from the temp file that the dialog has
                     // updated.
                     allCamsInMaps = loadInfoFromXml(tempEmapFile);
+                    // The reload made new camera and node objects, so the old ones are let go.
+                    releaseCurrentEntities();
                     if (!allCamsInMaps)
                     {
                         if (isMapSaved)

@@ -497,6 +497,10 @@ namespace EMapCamCoverage {
                         tbNetNodeID.Text = netNodeIdDefault.ToString();
                         tbNetNodeID.TextChanged += new TextChangedEventHandler(tbNetNodeID_TextChanged);
                     }
+                    // A typed ID is compared with the dropped node's own ID, not one from an
+                    // earlier node.
+                    previousNetNodeID = netNodeIdDefault;
+                    isNetNodeIDChanged = false;
                     // The config fields are cleared so values from the previous node do not carry
                     // over.
                     tbNetNodeModel.Text = "";

@@ -833,12 +833,9 @@ namespace EMapCamCoverage
             #region Display NetNode form
 
             // This stores a reference to the current node, not a copy, so later changes to that
-            // object also show in originalNetNodeEntity.
-            if (currentNetNodeEntity != null)
-            {
-                originalNetNodeEntity = new NetNodeEntity();
-                originalNetNodeEntity = currentNetNodeEntity;
-            }
+            // object also show in originalNetNodeEntity. Only a node of this map's list is kept
+            // for a cancel to restore; a deleted node or one of another map is not.
+            originalNetNodeEntity = currentMap.ListOfNetNode.Contains(currentNetNodeEntity) ? currentNetNodeEntity : null;
             gbNetNodeDetail.Visibility = Visibility.Collapsed;
             #endregion
             isAddingNetNode = true;

@@ -46,6 +46,8 @@ namespace EMapCamCoverage
             if (currentNetNodeEntity != null)
             {
                 isNetNodeIDChanged = false;
+                // A typed ID is compared with the node's own ID, not one from an earlier node.
+                previousNetNodeID = currentNetNodeEntity.NetNodeNumber.NetNodeID;
 
                 // The copy keeps the node's ID from before editing; saveChangesForNetNodes uses it
                 // to find and replace the entity in the map list.
@@ -165,6 +167,13 @@ namespace EMapCamCoverage
                     removeNetNodeEntityFromCanvas(currentNetNodeEntity, cvLayoutPane);
                     removeNetNodeEntityFromXmlFile(currentNetNodeEntity.NetNodeNumber.NetNodeID, tempEmapFile, currentNetNodeType);
                     removeNetNodeFromNetNodeInfoTree(netNodeID);
+                    // The node's connections leave the map's list, and the lines still shown are
+                    // drawn again without them.
+                    if (currentMap.ListOfConnections != null)
+                    {
+                        currentMap.ListOfConnections.RemoveAll(nc => nc.OriginalNetNode.NetNodeType == currentNetNodeEntity.NetNodeType && nc.OriginalNetNode.NetNodeNumber.NetNodeID == netNodeID);
+                        displayConnectionsInCurrentMap(null, true, false);
+                    }
 
                     currentNetNodeEntity = null;
                     currentNetNodeIcon = null;
@@ -263,8 +272,6 @@ namespace EMapCamCoverage
             }
 
             txtblkEditNetNodeIconReminder.Visibility = Visibility.Hidden;
-            tabCam.IsEnabled = true;
-            spNetworkNodeSelection.IsEnabled = true;
 
             this.isNetNodeIDChanged = false;
 
@@ -276,6 +283,12 @@ namespace EMapCamCoverage
 
         private void saveChangesForNetNodes()
         {
+            // Add was clicked but no icon was dropped: there is no new node to save.
+            if (isAddingNetNode && !isNetNodeAdded)
+            {
+                cancelAddNetNode();
+            }
+
             // Add and edit are separate flags and both are checked, so the add branch and then the
             // edit branch run in turn if both flags are set.
             if (isAddingNetNode)
@@ -404,6 +417,9 @@ namespace EMapCamCoverage
                 updateNetNodeEntityInXmlFile(currentNetNodeEntity, tempEmapFile);
             }
 
+            // The add or edit is finished, so the camera tab and the node type choice come back.
+            tabCam.IsEnabled = true;
+            spNetworkNodeSelection.IsEnabled = true;
         }
 
         private void saveChangesForSwitches()
@@ -694,6 +710,7 @@ namespace EMapCamCoverage
                 {
                     if (!isMapBeingEdited)
                     {
+                        nne = getNetNodeEntityInCurrentMap(nne);
                         currentNetNodeEntity = nne;
                         ConnectNetNodeDialogBox connectNode = new ConnectNetNodeDialogBox(ref nne, this, this.backupSavedXmlFile);
                         connectNode.Owner = this;
@@ -791,6 +808,19 @@ namespace EMapCamCoverage
                 map.ListOfConnections = new List<NetworkConnection>();
             }
 
+            // Connections of every other node are marked hidden on every map, as the file keeps
+            // them, so at most one node's connections stay visible after this call.
+            foreach (MapEntity me in currentListOfMaps.Concat(new[] { map }))
+            {
+                foreach (NetworkConnection nc in me.ListOfConnections ?? new List<NetworkConnection>())
+                {
+                    if (nc.OriginalNetNode.NetNodeType != nne.NetNodeType || nc.OriginalNetNode.NetNodeNumber.NetNodeID != nne.NetNodeNumber.NetNodeID)
+                    {
+                        nc.IsVisible = false;
+                    }
+                }
+            }
+
             if (map.ListOfConnections.Count > 0)
             {
                 List<int> listOfConnectionIndex =  new List<int>();
@@ -803,14 +833,6 @@ namespace EMapCamCoverage
                     { 
                         listOfConnectionIndex.Add(i);
                     }
-
-                    // Connections of every other node are marked hidden, so at most one node's
-                    // connections stay visible after this call.
-                    if (nc.OriginalNetNode.NetNodeType != nne.NetNodeType || nc.OriginalNetNode.NetNodeNumber.NetNodeID != nne.NetNodeNumber.NetNodeID)
-                    {
-                        nc.IsVisible = false;
-                    }
-
                 }
                 if (listOfConnectionIndex.Count > 0)
                 {
