@@ -433,12 +433,12 @@ namespace EMapCamCoverage
             {
                 // adjust to the resized dimensions of image
                 Int32Rect modifiedCroppingRect;
-                // Frame coordinates are in the canvas's display units. They are scaled by the DPI
-                // ratio to get pixels and, if zoom is on, divided by the zoom factor. Example: x
-                // 200, ratio 1.5, zoom 2 gives 200 × 1.5 / 2 = 150 px.
+                // Frame coordinates are in the canvas's display units. For a high- or low-DPI
+                // image they are scaled by the DPI ratio to get pixels and, if zoom is on, divided
+                // by the zoom factor. Example: x 200, ratio 1.5, zoom 2 gives 200 × 1.5 / 2 = 150 px.
                 if (!isScaleApplied)
                 {
-                    if (fpPixelDimMatters)
+                    if (fpPixelDimMatters || lowerThanSystemDpi)
                     {
                         modifiedCroppingRect = new Int32Rect((int)(croppingFrameRect.X * bmiSystemDpiRatio), 
                             (int)(croppingFrameRect.Y * bmiSystemDpiRatio),
@@ -455,7 +455,7 @@ namespace EMapCamCoverage
                 }
                 else
                 {
-                    if (fpPixelDimMatters)
+                    if (fpPixelDimMatters || lowerThanSystemDpi)
                     {
                         modifiedCroppingRect = new Int32Rect((int)((croppingFrameRect.X * bmiSystemDpiRatio) / scaleFactorInEffect),
                             (int)((croppingFrameRect.Y * bmiSystemDpiRatio) / scaleFactorInEffect),
@@ -763,19 +763,12 @@ namespace EMapCamCoverage
                     }
 
                     // update other places
-                    if (String.IsNullOrEmpty(lastUsedFolderToSave))
-                    {
-                        // When nothing has been saved before, the original location is used, so
-                        // the source map file gets the update as well.
-                        lastUsedFolderToSave = originalMapDirectory;
-                    }
-                    if (String.IsNullOrEmpty(lastUsedFileNameToSave))
-                    {
-                        lastUsedFileNameToSave = originalMapFileName;
-                    }
-                    // This is plain string joining, so the folder value has to end with a
-                    // separator already.
-                    string otherPathName = lastUsedFolderToSave + lastUsedFileNameToSave;
+                    // When nothing has been saved before, the original location is used, so the
+                    // source map file gets the update as well; the last save target is left as it
+                    // is for the next Save Map. This is plain string joining, so the folder value
+                    // has to end with a separator already.
+                    string otherPathName = (String.IsNullOrEmpty(lastUsedFolderToSave) ? originalMapDirectory : lastUsedFolderToSave)
+                        + (String.IsNullOrEmpty(lastUsedFileNameToSave) ? originalMapFileName : lastUsedFileNameToSave);
 
                     if (!String.IsNullOrEmpty(otherPathName))
                     {

@@ -230,9 +230,10 @@ namespace EMapCamCoverage
 
         private void btnCancelAddNewMap_Click(object sender, RoutedEventArgs e)
         {
-            // With a new server there is no saved map to go back to, so cancelling can only ask
-            // whether to quit. Choosing Yes ends the application with exit code -1.
-            if (isNewServer)
+            // With a new server, or no saved file written yet, there is no saved map to go back
+            // to, so cancelling can only ask whether to quit. Yes ends the application with exit
+            // code -1.
+            if (isNewServer || !File.Exists(getSavedEmapFile()))
             {
                 string promptMessage = EXITING_EMAP_MSG;
                 MessageBoxResult dialogResult = MessageBox.Show(promptMessage, EXITING_EMAP_TITLE,
@@ -281,6 +282,7 @@ namespace EMapCamCoverage
                 }
                 
                 tbMapName.Text = currentMapName;
+                mapNameChanged = false;
                 addingNewMap = false;
                 expandInfoPanes();
                 canvasTransform();

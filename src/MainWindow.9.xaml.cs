@@ -421,6 +421,8 @@ namespace EMapCamCoverage
 
                         removeAllCamsInOneMapFromCamTree(currentMap);
                         removeCameraEntityFromLayoutCanvas();
+                        removeConnectionLinesFromCanvas();
+                        cvLayoutPane.Children.Remove(currentMapLegend);
 
                         string uid = currentMap.MapUid.ToString();
                         removeOneMapFromTree(uid);
@@ -742,6 +744,14 @@ namespace EMapCamCoverage
                 switch (result)
                 {
                     case MessageBoxResult.Yes:
+                        // As on Save Map, a name in use is refused first and the window stays open.
+                        if (mapNameChanged && checkMapNameInUse(tempEmapFile, tbMapName.Text))
+                        {
+                            MessageBox.Show(MAP_NAME_EXISTS, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            tbMapName.Foreground = System.Windows.Media.Brushes.Red;
+                            e.Cancel = true;
+                            break;
+                        }
                         // As on Save Map, a camera or node being added or edited is committed first.
                         commitIconsBeingAddedOrEdited();
                         // The internal XML file is written only after saveMapChanges succeeds, so
