@@ -512,8 +512,8 @@ namespace EMapCamCoverage
             int camIdFromFile;
 
             // Each camera in connectionList gets a single Connection with one EndPoint that points
-            // back at this node. Any earlier Connection is replaced. Cameras not in the list are
-            // left as they are.
+            // back at this node. Any earlier Connection is replaced. Cameras not in the list lose
+            // a Connection that names this node.
             foreach (XElement ele in addedCams)
             {                
                 camIdFromFile = Convert.ToInt32(ele.Attribute("Channel").Value);
@@ -545,6 +545,11 @@ namespace EMapCamCoverage
 
                     //clear the node for next iteration of loop
                     epNewAdd = null;
+                }
+                else
+                {
+                    ele.Descendants("Connection").Where(c => c.Elements("EndPoint").Any(ep => Convert.ToInt32(ep.Attribute("ID").Value) == selfNetNodeId
+                        && Convert.ToInt32(ep.Attribute("Type").Value) == selfNetNodeType)).Remove();
                 }
             }            
         }

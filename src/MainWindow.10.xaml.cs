@@ -794,6 +794,7 @@ namespace EMapCamCoverage
             clonedNetNodeEntity.Description = netNodeEntity.Description;
             clonedNetNodeEntity.IP = netNodeEntity.IP;
             clonedNetNodeEntity.IsAccessPoint = netNodeEntity.IsAccessPoint;
+            clonedNetNodeEntity.ShowConnections = netNodeEntity.ShowConnections;
             // The connection list is shared with the source, not copied. Changes made to
             // connections through the clone also show up on the original entity.
             clonedNetNodeEntity.NetworkConnections = netNodeEntity.NetworkConnections;
@@ -877,6 +878,15 @@ namespace EMapCamCoverage
                 // which an Add begun with a node selected leaves in the list as well
                 currentMap.ListOfNetNode.Remove(currentNetNodeEntity);
                 currentMap.ListOfNetNode.Remove(originalNetNodeEntity);
+
+                // The map's connections and the node's tree menus go from the edited object back
+                // to the restored one.
+                NetNodeEntity editedNetNodeEntity = currentNetNodeEntity;
+                foreach (NetworkConnection nc in (currentMap.ListOfConnections ?? new List<NetworkConnection>()).Where(nc => nc.OriginalNetNode == editedNetNodeEntity))
+                    nc.OriginalNetNode = originalNetNodeEntity;
+                foreach (TreeViewItem tvi in SwitchInfoTree.Items.OfType<TreeViewItem>().Concat(AntennaInfoTree.Items.OfType<TreeViewItem>()).Where(tvi => tvi.ContextMenu != null))
+                    foreach (MenuItem mi in tvi.ContextMenu.Items.OfType<MenuItem>().Where(mi => ReferenceEquals(mi.Tag, editedNetNodeEntity)))
+                        mi.Tag = originalNetNodeEntity;
 
                 // Use original net node entity
                 currentNetNodeEntity = originalNetNodeEntity;

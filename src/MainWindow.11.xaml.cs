@@ -84,8 +84,8 @@ namespace EMapCamCoverage
                                         break;
                                 }
 
-                            // Typing the node's own stored ID back in counts as unchanged, so
-                            // nothing is redrawn.
+                            // Typing the node's own stored ID back in counts as unchanged, but
+                            // a node that holds another number is drawn again with the typed one.
                             if (previousNetNodeID == switchID)
                             {
                                 // not a new id
@@ -95,6 +95,9 @@ namespace EMapCamCoverage
                             {
                                 // id is new
                                 isNetNodeIDChanged = true;
+                            }
+                            if (currentNetNodeEntity.NetNodeNumber.NetNodeID != switchID)
+                            {
                                 // remove entity from canvas
                                 cvLayoutPane.Children.Remove(currentNetNodeNumber);
                                 // Both the old number and the old icon are taken off the canvas

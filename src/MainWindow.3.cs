@@ -102,6 +102,13 @@ namespace EMapCamCoverage
                 return;
             }
 
+            if (remindToSaveCamOrNetNode())
+            {
+                selectedTvi.IsSelected = false;
+
+                return;
+            }
+
             // currentMapTvi is assigned before the unsaved-map check, so it points at the clicked
             // item even when that check rejects the selection.
             currentMapTvi = selectedTvi;

@@ -498,6 +498,8 @@ namespace EMapCamCoverage
         /// <param name="e"></param>
         private void tviReplicateMap_Click(object sender, RoutedEventArgs e)
         {
+            if (remindToSaveCamOrNetNode())
+                return;
             if (isMapSaved)
             {
                 MenuItem tviReplicateMap = (MenuItem)sender;

@@ -224,8 +224,13 @@ namespace EMapCamCoverage
                 removeConnectionLinesFromCanvas();
                 currentMap = null;
             }
+            // The current camera and node go with the map; node Add waits for Capture View.
+            releaseCurrentEntities();
+            btnAddNetNode.IsEnabled = false;
             deselectMapTreeViewItems(true, string.Empty);
             deselectCamTreeViewItems(true, 0);
+            deselectNetNodeTreeViewItems(true, 0, NetNodeType.SwitchNode);
+            deselectNetNodeTreeViewItems(true, 0, NetNodeType.AntennaNode);
         }
 
         private void btnCancelAddNewMap_Click(object sender, RoutedEventArgs e)

@@ -344,20 +344,36 @@ namespace EMapCamCoverage
         #endregion
 
         /// <summary>
-        /// Lets go of the current camera and node, which a reload or a deleted map leaves behind,
-        /// and puts the node tab back with no node chosen, so its Edit and Delete are gone too.
+        /// Lets go of the current camera and node, which a reload, a new map or a deleted map
+        /// leaves behind, and puts the node tab back with no node chosen, so its Edit and Delete
+        /// are gone too.
         /// </summary>
         private void releaseCurrentEntities()
         {
             currentCameraEntity = null;
             currentNetNodeEntity = null;
+            currentSelectedNetNodeId = 0;
             currentResetNetNodeConfig = ResetNetNodeConfig.NoNetNode;
             resetNetNodeConfig();
+        }
+
+        /// <summary>
+        /// A camera or node being added or edited is saved or cancelled before a map is picked,
+        /// replicated or deleted: the reminder is shown and true returned.
+        /// </summary>
+        private bool remindToSaveCamOrNetNode()
+        {
+            if (!(isAddingCam || isEditingCam || isAddingNetNode || isEditingNetNode))
+                return false;
+            MessageBox.Show((isAddingCam || isEditingCam) ? SAVE_CAM_REMINDER : SAVE_NETNODE_REMINDER, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return true;
         }
 
         #region Delete map
         private void btnDeleteMap_Click(object sender, RoutedEventArgs e)
         {
+            if (remindToSaveCamOrNetNode())
+                return;
             if (currentMap != null)
             {
                 string currentMapName = currentMap.MapName;
@@ -570,10 +586,11 @@ namespace EMapCamCoverage
                             }
                             #endregion
 
-                            // No maps are left, so the list is reset and the camera buttons that
-                            // need a map are turned off.
+                            // No maps are left, so the list is reset and the camera and node
+                            // buttons that need a map are turned off.
                             currentListOfMaps = new List<MapEntity>();
                             btnAddCam.IsEnabled = false;
+                            btnAddNetNode.IsEnabled = false;
                             btnEditCam.IsEnabled = false;
                             btnDeleteCam.IsEnabled = false;
                             cbChannelNumber.SelectionChanged -= cbChannelNumber_SelectionChanged;
@@ -843,9 +860,10 @@ namespace EMapCamCoverage
             #region Display NetNode form
 
             // This stores a reference to the current node, not a copy, so later changes to that
-            // object also show in originalNetNodeEntity. Only a node of this map's list is kept
-            // for a cancel to restore; a deleted node or one of another map is not.
-            originalNetNodeEntity = currentMap.ListOfNetNode.Contains(currentNetNodeEntity) ? currentNetNodeEntity : null;
+            // object also show in originalNetNodeEntity. Only a node of this map's list and of
+            // the chosen type is kept for a cancel to restore; a deleted node, one of another map
+            // or one of the other type is not.
+            originalNetNodeEntity = currentMap.ListOfNetNode.Contains(currentNetNodeEntity) && currentNetNodeEntity.NetNodeType == currentNetNodeType ? currentNetNodeEntity : null;
             gbNetNodeDetail.Visibility = Visibility.Collapsed;
             #endregion
             isAddingNetNode = true;
@@ -926,6 +944,7 @@ namespace EMapCamCoverage
         private void cancelAddNetNode()
         {
             #region Display latest NetNode
+            currentNetNodeEntity = originalNetNodeEntity;
             displayOriginalNetNodeEntity(currentNetNodeEntity);
             #endregion
 

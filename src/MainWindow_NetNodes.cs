@@ -695,6 +695,13 @@ namespace EMapCamCoverage
             // breaks this cast.
             MenuItem miLastIndex = (MenuItem)cm.Items.GetItemAt(2);
 
+            // As on the tree's picks, a node being added or edited is saved or cancelled first.
+            if (isAddingNetNode || isEditingNetNode)
+            {
+                MessageBox.Show(SAVE_NETNODE_REMINDER, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
+
             // Connecting is only allowed on the node that is selected in the tree; both the ID and
             // the type must match the current selection.
             if (nne.NetNodeNumber.NetNodeID != Convert.ToInt32(currentSelectedNetNodeId) || nne.NetNodeType != this.currentNetNodeType)
