@@ -252,18 +252,8 @@ namespace EMapCamCoverage
                 return;
             }
 
-            if (isAddingCam || isEditingCam)
+            if (remindToSaveCamOrNetNode())
             {
-                string caption = SAVE_CAM_REMINDER;
-                MessageBoxResult mbrOrder = MessageBox.Show(caption, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                currentNetNodeTvi.IsSelected = false;
-                return;
-            }
-
-            if (isAddingNetNode || isEditingNetNode)
-            {
-                string caption = SAVE_NETNODE_REMINDER;
-                MessageBoxResult mbrOrder = MessageBox.Show(caption, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 currentNetNodeTvi.IsSelected = false;
                 return;
             }

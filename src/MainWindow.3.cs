@@ -293,25 +293,12 @@ namespace EMapCamCoverage
                 return;
             }
 
-            if (isAddingCam || isEditingCam)
+            if (remindToSaveCamOrNetNode())
             {
-                string messageString = SAVE_CAM_REMINDER;
-                MessageBoxResult msgboxResult = MessageBox.Show(messageString, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-
                 currentCamTvi.IsSelected = false;
 
                 return;
             }
-
-            if (isAddingNetNode || isEditingNetNode)
-            {
-                string messageString = SAVE_NETNODE_REMINDER;
-                MessageBoxResult msgboxResult = MessageBox.Show(messageString, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-
-                currentCamTvi.IsSelected = false;
-
-                return;
-            }       
 
             #region Allow TreeViewCamerItem selection ONLY if its location is shown on current map
 

@@ -358,8 +358,8 @@ namespace EMapCamCoverage
         }
 
         /// <summary>
-        /// A camera or node being added or edited is saved or cancelled before a map is picked,
-        /// replicated or deleted: the reminder is shown and true returned.
+        /// A camera or node being added or edited is saved or cancelled before a map, camera or
+        /// node is picked, or a map replicated or deleted: the reminder is shown and true returned.
         /// </summary>
         private bool remindToSaveCamOrNetNode()
         {
