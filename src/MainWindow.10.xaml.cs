@@ -37,6 +37,9 @@ namespace EMapCamCoverage
                 MessageBoxResult mbrOk = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            // As on Connect, a node being added or edited is saved or cancelled first.
+            if (remindToSaveCamOrNetNode())
+                return;
 
             nne = getNetNodeEntityInCurrentMap(nne);
             currentNetNodeEntity = nne;
@@ -94,6 +97,9 @@ namespace EMapCamCoverage
                 MessageBoxResult mbrOk = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            // As on Connect, a node being added or edited is saved or cancelled first.
+            if (remindToSaveCamOrNetNode())
+                return;
             nne = getNetNodeEntityInCurrentMap(nne);
 
             // The file is updated before the map so that the map redraw reads the hidden state.
@@ -286,7 +292,8 @@ namespace EMapCamCoverage
             btnEdit.Content = "Edit Map";
             currentResetNetNodeConfig = ResetNetNodeConfig.ExistingNetNode;
             resetNetNodeConfig();
-            btnEdit.IsEnabled = true;
+            // As on the camera pick, Edit Map needs a saved map.
+            btnEdit.IsEnabled = isMapSaved;
             btnDeleteMap.IsEnabled = false;
             btnPrintMap.IsEnabled = false;
             addingNewMap = false;
@@ -668,22 +675,24 @@ namespace EMapCamCoverage
 
         /// <summary>
         /// An edit is saved as remove plus add. When the ID changed, the element under the old ID
-        /// is removed so the file does not keep both.
+        /// is removed so the file does not keep both. The new element keeps the old one's
+        /// Connections.
         /// </summary>
         private void updateNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile)
         {
+            XElement connections;
             if (isNetNodeIDChanged && previousNetNodeID != 0)
             {
-                removeNetNodeEntityFromXmlFile(previousNetNodeID, xmlfile, nne.NetNodeType);
+                connections = removeNetNodeEntityFromXmlFile(previousNetNodeID, xmlfile, nne.NetNodeType);
             }
             else
             {
-                removeNetNodeEntityFromXmlFile(nne.NetNodeNumber.NetNodeID, xmlfile, nne.NetNodeType);
+                connections = removeNetNodeEntityFromXmlFile(nne.NetNodeNumber.NetNodeID, xmlfile, nne.NetNodeType);
             }
-            saveNetNodeEntityInXmlFile(nne, xmlfile);
+            saveNetNodeEntityInXmlFile(nne, xmlfile, connections);
         }
 
-        private void saveNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile)
+        private void saveNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile, XElement connections = null)
         {
             string section = "Saving net node entity in XML";
 
@@ -730,7 +739,8 @@ namespace EMapCamCoverage
                                     new XElement("PortCount", nne.PortCount),
                                     new XElement("POE", nne.IsPOE ? "True" : "False"),
                                     new XElement("Description", nne.Description),
-                                    new XElement("ShowConnections", nne.ShowConnections ? "True" : "False")
+                                    new XElement("ShowConnections", nne.ShowConnections ? "True" : "False"),
+                                    connections
                                         );
 
                             netNodes.Add(s);
@@ -748,7 +758,8 @@ namespace EMapCamCoverage
                                     new XElement("AP", nne.IsAccessPoint ? "True" : "False"),
                                     new XElement("Model", nne.ModelName),
                                     new XElement("Description", nne.Description),
-                                    new XElement("ShowConnections", nne.ShowConnections ? "True" : "False")
+                                    new XElement("ShowConnections", nne.ShowConnections ? "True" : "False"),
+                                    connections
                                         );
 
                             netNodes.Add(a);

@@ -284,7 +284,10 @@ namespace EMapCamCoverage
         {
             MenuItem miHideCoverageInMap = (MenuItem)sender;
             string mapUidStr;
-            if (isMapSaved)
+            // A camera or node being added or edited is saved or cancelled first, as an unsaved
+            // map is, since the redraw below would replace its drawing.
+            bool isIconBeingChanged = remindToSaveCamOrNetNode();
+            if (isMapSaved && !isIconBeingChanged)
             {
                 mapUidStr = miHideCoverageInMap.Tag.ToString();
                 // Coverage hiding is allowed only when the temp file holds at least one camera for
@@ -364,8 +367,11 @@ namespace EMapCamCoverage
             }
             else
             {
-                string msg = string.Format(SAVE_MAP_REMINDER, tbMapName.Text);
-                MessageBoxResult result = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                if (!isIconBeingChanged)
+                {
+                    string msg = string.Format(SAVE_MAP_REMINDER, tbMapName.Text);
+                    MessageBoxResult result = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 currentMapTvi.IsSelected = false;
                 miHideCoverageInMap.Unchecked -= new RoutedEventHandler(hideCoverage_Unchecked);
                 miHideCoverageInMap.IsChecked = false;
@@ -381,7 +387,9 @@ namespace EMapCamCoverage
         private void hideCoverage_Unchecked(object sender, RoutedEventArgs e)
         {
             MenuItem miUnhideCoverageInMap = (MenuItem)sender;
-            if (isMapSaved)
+            // As on hiding, camera or node work is saved or cancelled first.
+            bool isIconBeingChanged = remindToSaveCamOrNetNode();
+            if (isMapSaved && !isIconBeingChanged)
             {
                 HiddenEntity hiddenEntity = HiddenEntity.CircleSector;
                 string mapUidStr = miUnhideCoverageInMap.Tag.ToString();
@@ -438,8 +446,11 @@ namespace EMapCamCoverage
             }
             else
             {
-                string msg = string.Format(SAVE_MAP_REMINDER, tbMapName.Text);
-                MessageBoxResult result = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                if (!isIconBeingChanged)
+                {
+                    string msg = string.Format(SAVE_MAP_REMINDER, tbMapName.Text);
+                    MessageBoxResult result = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                }
                 currentMapTvi.IsSelected = false;
                 // The Checked handler is detached while the box is restored, so the restore does
                 // not run the hide logic again.

@@ -352,7 +352,7 @@ namespace EMapCamCoverage
             }
         }
 
-        private void saveCameraEntityInXmlFile(CameraEntity ce, string xmlFile)
+        private void saveCameraEntityInXmlFile(CameraEntity ce, string xmlFile, XElement connection = null)
         {
             int chanum = ce.CameraBasicInfo.Channel;
 
@@ -421,7 +421,8 @@ namespace EMapCamCoverage
                                                                      new XElement("Vertex", new XAttribute("X", pt2.X.ToString()), new XAttribute("Y", pt2.Y.ToString())),
                                                                      new XElement("Vertex", new XAttribute("X", pt3.X.ToString()), new XAttribute("Y", pt3.Y.ToString())),
                                                                      new XElement("Vertex", new XAttribute("X", pt4.X.ToString()), new XAttribute("Y", pt4.Y.ToString()))
-                                                        )
+                                                        ),
+                                            connection
                                             );
 
             emap.Add(cam);
@@ -430,24 +431,27 @@ namespace EMapCamCoverage
 
         /// <summary>
         /// An update is a removal followed by a fresh add, so the camera's element moves to the end
-        /// of the map element.
+        /// of the map element. The new element keeps the old one's Connection.
         /// </summary>
         private void updateCameraEntityInXmlFile(CameraEntity ce, string xmlFile)
         {
-            removeCameraEntityFromXmlFile(ce, xmlFile);
-            saveCameraEntityInXmlFile(ce, xmlFile);
+            saveCameraEntityInXmlFile(ce, xmlFile, removeCameraEntityFromXmlFile(ce, xmlFile));
         }
 
-        private void removeCameraEntityFromXmlFile(CameraEntity ce, string xmlfile)
+        /// <summary>
+        /// Returns the removed element's Connection, or null, for a camera written again.
+        /// </summary>
+        private XElement removeCameraEntityFromXmlFile(CameraEntity ce, string xmlfile)
         {
             XElement emap = XmlFileHandler.GetCurrentMapFromXmlFile(xmlfile, this, backupSavedXmlFile);
 
             // Cameras are matched by channel text, so every AddedCam with this channel is removed.
             // An AddedCam with no Channel attribute throws here.
+            XElement connection = emap.Descendants("AddedCam").Where(cam => cam.Attribute("Channel").Value == ce.CameraBasicInfo.Channel.ToString()).Elements("Connection").FirstOrDefault();
             emap.Descendants("AddedCam").Where(cam => cam.Attribute("Channel").Value == ce.CameraBasicInfo.Channel.ToString()).Remove();
 
             updateMapElementInXmlFile(xmlfile, emap);
-
+            return connection;
         }
 
         private void SaveMapToImageFile()

@@ -750,11 +750,12 @@ namespace EMapCamCoverage
 
         /// <summary>
         /// Yes saves and exports; if saving fails, the user can still close (Yes) or stay (No). No
-        /// throws away the temp files; Cancel keeps the window open.
+        /// throws away the temp files; Cancel keeps the window open. A node being added or edited
+        /// is asked about too, since node work outside map edit leaves isMapSaved set.
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (!isMapSaved)
+            if (!isMapSaved || isAddingNetNode || isEditingNetNode)
             {
                 string msg = SAVE_CHANGES_BEFORE_EXIT;
                 MessageBoxResult result = MessageBox.Show(msg, SAVE_CHANGES_DIALOG_TITLE, MessageBoxButton.YesNoCancel, MessageBoxImage.Exclamation);

@@ -201,12 +201,18 @@ namespace EMapCamCoverage
             canvas.Children.Remove(nne.NetNodeNumber);
         }
 
-        private void removeNetNodeEntityFromXmlFile(int netNodeId, string xmlfile, NetNodeType nnt)
+        /// <summary>
+        /// Returns the removed element's Connections, or null, for a node written again.
+        /// </summary>
+        private XElement removeNetNodeEntityFromXmlFile(int netNodeId, string xmlfile, NetNodeType nnt)
         {
             string errorMessage = "Removing net node entity from XML";
+            XElement connections = null;
             try
             {
                 XElement xmlEmap = XElement.Load(xmlfile);
+                connections = xmlEmap.Descendants(nnt == NetNodeType.SwitchNode ? "AddedSwitch" : "AddedAntenna")
+                    .Where(ne => Convert.ToInt32(ne.Attribute("ID").Value) == netNodeId).Elements("Connections").FirstOrDefault();
 
                 switch (nnt)
                 {
@@ -231,6 +237,7 @@ namespace EMapCamCoverage
                 errorMessage = string.Format(Utilities.MISSING_VALID_INFO_IN_XMLFILE,errorMessage) + "\n" + Utilities.PROGRAM_RESTART_MESSAGE;
                 Utilities.RestartEmapForXmlFileExceptions(this, errorMessage, Utilities.CAPTION_FOR_EXCEPTION_IN_XMLFILE, MessageBoxButton.OK, MessageBoxImage.Error, this.backupSavedXmlFile);
             }
+            return connections;
         }
 
         private void btnEditNetNodeInfo_Click(object sender, RoutedEventArgs e)
@@ -420,6 +427,12 @@ namespace EMapCamCoverage
             // The add or edit is finished, so the camera tab and the node type choice come back.
             tabCam.IsEnabled = true;
             spNetworkNodeSelection.IsEnabled = true;
+            // The Detail pane shows the node just saved.
+            if (currentNetNodeEntity != null)
+            {
+                showNetNodeDetails(currentNetNodeEntity);
+                gbNetNodeDetail.Visibility = Visibility.Visible;
+            }
         }
 
         private void saveChangesForSwitches()
