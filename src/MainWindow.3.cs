@@ -109,16 +109,14 @@ namespace EMapCamCoverage
                 return;
             }
 
-            // currentMapTvi is assigned before the unsaved-map check, so it points at the clicked
-            // item even when that check rejects the selection.
-            currentMapTvi = selectedTvi;
-
+            // currentMapTvi is assigned after the refusals below, so a refused pick leaves it at the
+            // current map's item, which a rename at Save Map looks in.
             if (!isMapSaved)
             {
                 string messageString = string.Format(SAVE_MAP_REMINDER, tbMapName.Text);
                 MessageBoxResult msgboxResult = MessageBox.Show(messageString, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
 
-                currentMapTvi.IsSelected = false;
+                selectedTvi.IsSelected = false;
 
                 return;
             }
@@ -133,12 +131,13 @@ namespace EMapCamCoverage
                     messageString = string.Format(MAP_IS_BEING_EDITED, tbMapName.Text);
                     MessageBoxResult msgboxResult = MessageBox.Show(messageString, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
 
-                    currentMapTvi.IsSelected = false;
+                    selectedTvi.IsSelected = false;
                 }
 
                 return;
             }
 
+            currentMapTvi = selectedTvi;
             currentSelectedCamChannel = 0;
             currentSelectedNetNodeId = 0; 
 

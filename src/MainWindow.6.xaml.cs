@@ -756,7 +756,7 @@ namespace EMapCamCoverage
                 if (!String.IsNullOrEmpty(originalMapFileName))
                 {
                     // update in EMap Directory 
-                    string savedMapPathName = String.Format(savedFilePath + Utilities.SAVED_FILE_FOR_EMAP, originalMapFileName.Substring(0, originalMapFileName.Length - 4));
+                    string savedMapPathName = getSavedEmapFile();
                     if (File.Exists(savedMapPathName))
                     {
                         updateCamInfoInXmlFile(savedMapPathName, currentChannel, tbCamName.Text, tbCamModel.Text, tbCamIP.Text);

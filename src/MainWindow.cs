@@ -644,6 +644,7 @@ namespace EMapCamCoverage
         /// <param name="mapName">the new map name</param>
         private void updateMapNameInMapTree(string mapName)
         {
+            currentMapTvi.ToolTip = mapName;
 
             foreach (TextBlock tb in Utilities.FindVisualChildren<TextBlock>(currentMapTvi))
             {
