@@ -447,8 +447,9 @@ namespace EMapCamCoverage
 
             // Cameras are matched by channel text, so every AddedCam with this channel is removed.
             // An AddedCam with no Channel attribute throws here.
-            XElement connection = emap.Descendants("AddedCam").Where(cam => cam.Attribute("Channel").Value == ce.CameraBasicInfo.Channel.ToString()).Elements("Connection").FirstOrDefault();
-            emap.Descendants("AddedCam").Where(cam => cam.Attribute("Channel").Value == ce.CameraBasicInfo.Channel.ToString()).Remove();
+            var cams = emap.Descendants("AddedCam").Where(cam => cam.Attribute("Channel").Value == ce.CameraBasicInfo.Channel.ToString());
+            XElement connection = cams.Elements("Connection").FirstOrDefault();
+            cams.Remove();
 
             updateMapElementInXmlFile(xmlfile, emap);
             return connection;

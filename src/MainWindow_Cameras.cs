@@ -89,13 +89,8 @@ namespace EMapCamCoverage
             // The list's entry for the channel, which Delete resets and a new Add builds on.
             currentCamBasicInfo = listOfCamBasicInfo.Find(cbi => cbi.Channel == currentCameraEntity.CameraBasicInfo.Channel);
 
-            updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
-            updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
-            displayCameraEntityInCanvas(currentCameraEntity, cvLayoutPane);
-
-            currentCameraIcon = currentCameraEntity.CameraIcon;
+            displayCurrentCameraHighlighted();
             currentCircleSector = currentCameraEntity.CircleSector;
-            currentCamereNumber = currentCameraEntity.CameraNumber;
 
             // Sets the slider ranges and attaches the handlers; each value is then loaded with its
             // handler detached, so loading does not redraw the camera.
@@ -341,11 +336,7 @@ namespace EMapCamCoverage
 
                 // The edited entity is the one in the map list, so only its drawing and its XML
                 // entry are renewed.
-                updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
-                updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
-                displayCameraEntityInCanvas(currentCameraEntity, cvLayoutPane);
-                currentCameraIcon = currentCameraEntity.CameraIcon;
-                currentCamereNumber = currentCameraEntity.CameraNumber;
+                displayCurrentCameraHighlighted();
 
                 updateCameraEntityInXmlFile(currentCameraEntity, tempEmapFile);
                 originalCameraEntity = null;
@@ -380,14 +371,9 @@ namespace EMapCamCoverage
                 currentCameraEntity = originalCameraEntity;
 
                 // The copy has no number yet, so it is built before the camera is drawn.
-                updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
-                updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
-                displayCameraEntityInCanvas(currentCameraEntity, cvLayoutPane);
+                displayCurrentCameraHighlighted();
                 currentMap.ListOfCamera.Add(currentCameraEntity);
-
-                currentCameraIcon = currentCameraEntity.CameraIcon;
                 currentCircleSector = currentCameraEntity.CircleSector;
-                currentCamereNumber = currentCameraEntity.CameraNumber;
                 btnEditCam.IsEnabled = true;
                 btnDeleteCam.IsEnabled = true;
             }
@@ -396,6 +382,19 @@ namespace EMapCamCoverage
                 currentCameraEntity = null;
             }
             originalCameraEntity = null;
+        }
+
+        /// <summary>
+        /// Draws the current camera highlighted with its number rebuilt, and points the current
+        /// icon and number at that drawing.
+        /// </summary>
+        private void displayCurrentCameraHighlighted()
+        {
+            updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
+            updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
+            displayCameraEntityInCanvas(currentCameraEntity, cvLayoutPane);
+            currentCameraIcon = currentCameraEntity.CameraIcon;
+            currentCamereNumber = currentCameraEntity.CameraNumber;
         }
 
         /// <summary>
@@ -456,11 +455,7 @@ namespace EMapCamCoverage
             {
                 // The icon is rebuilt before the number, which is placed from the icon's size.
                 currentCameraEntity.CamIconSize = currentCamIconSize;
-                updateCameraIconColor(currentCameraEntity, cvLayoutPane, true);
-                updateCameraNumber(currentCameraEntity, cvLayoutPane, true, currentCameraEntity.Orientation, false);
-                displayCameraEntityInCanvas(currentCameraEntity, cvLayoutPane);
-                currentCameraIcon = currentCameraEntity.CameraIcon;
-                currentCamereNumber = currentCameraEntity.CameraNumber;
+                displayCurrentCameraHighlighted();
             }
             txtblkCurrentIconSize.Text = "(size " + sliderCamIconSize.Value + ")";
         }
