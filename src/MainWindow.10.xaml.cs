@@ -675,8 +675,8 @@ namespace EMapCamCoverage
 
         /// <summary>
         /// An edit is saved as remove plus add. When the ID changed, the element under the old ID
-        /// is removed so the file does not keep both. The new element keeps the old one's
-        /// Connections.
+        /// is removed so the file does not keep both, and the EndPoints that named it take the new
+        /// ID. The new element keeps the old one's Connections.
         /// </summary>
         private void updateNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile)
         {
@@ -684,12 +684,42 @@ namespace EMapCamCoverage
             if (isNetNodeIDChanged && previousNetNodeID != 0)
             {
                 connections = removeNetNodeEntityFromXmlFile(previousNetNodeID, xmlfile, nne.NetNodeType);
+                updateEndPointsInXmlFile(previousNetNodeID, nne.NetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, nne.NetNodeNumber.NetNodeID, xmlfile);
             }
             else
             {
                 connections = removeNetNodeEntityFromXmlFile(nne.NetNodeNumber.NetNodeID, xmlfile, nne.NetNodeType);
             }
             saveNetNodeEntityInXmlFile(nne, xmlfile, connections);
+        }
+
+        /// <summary>
+        /// The EndPoints that name a device, in the nodes' Connections and the cameras'
+        /// Connection, take its new ID, or go when newId is 0. A Connections or Connection left
+        /// with no EndPoint goes as well.
+        /// </summary>
+        private void updateEndPointsInXmlFile(int deviceId, DeviceType deviceType, int newId, string xmlfile)
+        {
+            string errorMessage = "Updating connection end points in XML";
+            try
+            {
+                XElement xmlEmap = XElement.Load(xmlfile);
+                foreach (XElement ep in xmlEmap.Descendants("EndPoint").Where(ep => Convert.ToInt32(ep.Attribute("ID").Value) == deviceId
+                    && Convert.ToInt32(ep.Attribute("Type").Value) == Convert.ToInt32(deviceType)).ToList())
+                {
+                    if (newId != 0)
+                        ep.Attribute("ID").Value = newId.ToString();
+                    else
+                        ep.Remove();
+                }
+                xmlEmap.Descendants().Where(c => (c.Name == "Connections" || c.Name == "Connection") && !c.HasElements).Remove();
+                xmlEmap.Save(xmlfile);
+            }
+            catch (Exception)
+            {
+                errorMessage = string.Format(Utilities.MISSING_VALID_INFO_IN_XMLFILE, errorMessage) + "\n" + Utilities.PROGRAM_RESTART_MESSAGE;
+                Utilities.RestartEmapForXmlFileExceptions(this, errorMessage, Utilities.CAPTION_FOR_EXCEPTION_IN_XMLFILE, MessageBoxButton.OK, MessageBoxImage.Error, this.backupSavedXmlFile);
+            }
         }
 
         private void saveNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile, XElement connections = null)

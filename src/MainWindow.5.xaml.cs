@@ -361,6 +361,7 @@ namespace EMapCamCoverage {
                     currentCameraEntity = new CameraEntity(currentCamBasicInfo);
                     currentCameraIcon = new CameraIcon(currentLocationClicked, currentCamIconSize, true, currentCamBasicInfo.IsMicOn);
                     currentCircleSector = new CircleSector(AOV, Reach, currentLocationClicked);
+                    currentCircleSector.IsHidden = currentMap.ListOfHiddenEntity.Contains(HiddenEntity.CircleSector);
                     // The number label starts at orientation 0.0; the drag handler later passes
                     // the entity's orientation.
                     currentCamereNumber = new CameraNumber(currentCamBasicInfo.Channel, currentLocationClicked, currentCameraIcon.CamIconWidth, currentCameraIcon.CamIconHeight, true, 0.0);
@@ -452,6 +453,7 @@ namespace EMapCamCoverage {
                 currentCamIconSize = currentCameraEntity.CamIconSize;
                 currentCameraIcon = new CameraIcon(newLoc, currentCamIconSize, true, currentCameraEntity.CameraBasicInfo.IsMicOn);
                 currentCircleSector = new CircleSector(AOV, Reach, newLoc);
+                currentCircleSector.IsHidden = currentCameraEntity.CircleSector.IsHidden;
                 currentCamereNumber = new CameraNumber(currentCamBasicInfo.Channel, newLoc, currentCameraIcon.CamIconWidth, currentCameraIcon.CamIconHeight, true, currentCameraEntity.Orientation);
                 currentCameraEntity.Location = newLoc;
                 currentCameraEntity.CameraIcon = currentCameraIcon;

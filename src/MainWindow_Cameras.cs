@@ -259,7 +259,14 @@ namespace EMapCamCoverage
             currentMap.ListOfCamera.Remove(currentCameraEntity);
             removeCameraEntityFromCanvas(currentCameraEntity, cvLayoutPane);
             removeCameraEntityFromXmlFile(currentCameraEntity, tempEmapFile);
+            updateEndPointsInXmlFile(camChannel, DeviceType.Camera, 0, tempEmapFile);
             removeEntityFromEntityInfoTree(camChannel, CamInfoTree, NO_CAM_IN_TREE, false);
+            // The lines ending at the camera leave the map's list and the canvas.
+            if (currentMap.ListOfConnections != null)
+            {
+                currentMap.ListOfConnections.RemoveAll(nc => nc.EndPoint == currentCameraEntity.Location);
+                displayConnectionsInCurrentMap(null, true, false);
+            }
             foreach (CameraBasicInfo cbi in listOfCamBasicInfo)
             {
                 if (cbi.Channel == camChannel)
@@ -340,6 +347,7 @@ namespace EMapCamCoverage
 
                 updateCameraEntityInXmlFile(currentCameraEntity, tempEmapFile);
                 originalCameraEntity = null;
+                refreshShownConnections();
             }
         }
 
@@ -432,7 +440,15 @@ namespace EMapCamCoverage
                     saveSuccessMessage = string.Format((currentNetNodeType == NetNodeType.AntennaNode) ? ANT_IS_SAVED : SW_IS_SAVED, netNodeId);
                     break;
             }
-            MessageBox.Show(saveSuccessMessage, "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+            // As on Save Map, an -internal session also writes the user's file.
+            if (emapInternal)
+            {
+                SaveEMapToXmlFile(originalMapFileName);
+            }
+            else
+            {
+                MessageBox.Show(saveSuccessMessage, "Success", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
 
             tabGroup.SelectedIndex = (int)tabGroupIndex;
         }

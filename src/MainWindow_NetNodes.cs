@@ -166,12 +166,14 @@ namespace EMapCamCoverage
                     currentMap.ListOfNetNode.Remove(currentNetNodeEntity);
                     removeNetNodeEntityFromCanvas(currentNetNodeEntity, cvLayoutPane);
                     removeNetNodeEntityFromXmlFile(currentNetNodeEntity.NetNodeNumber.NetNodeID, tempEmapFile, currentNetNodeType);
+                    updateEndPointsInXmlFile(netNodeID, currentNetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, 0, tempEmapFile);
                     removeNetNodeFromNetNodeInfoTree(netNodeID);
-                    // The node's connections leave the map's list, and the lines still shown are
-                    // drawn again without them.
+                    // The node's connections and the lines ending at it leave the map's list, and
+                    // the lines still shown are drawn again without them.
                     if (currentMap.ListOfConnections != null)
                     {
-                        currentMap.ListOfConnections.RemoveAll(nc => nc.OriginalNetNode.NetNodeType == currentNetNodeEntity.NetNodeType && nc.OriginalNetNode.NetNodeNumber.NetNodeID == netNodeID);
+                        currentMap.ListOfConnections.RemoveAll(nc => (nc.OriginalNetNode.NetNodeType == currentNetNodeEntity.NetNodeType && nc.OriginalNetNode.NetNodeNumber.NetNodeID == netNodeID)
+                            || nc.EndPoint == currentNetNodeEntity.Location);
                         displayConnectionsInCurrentMap(null, true, false);
                     }
 
@@ -257,7 +259,8 @@ namespace EMapCamCoverage
             // Reminder: Since the reinitiation of coverage will inevitably lead to the refreshment of net node info tree,
             // both addition/edit and coverage relevant operations may impact on the effect of each other.
             // A warning meassage should be displayed to guard Add-then-Coverage and Coverage-then-Add sequencial operations
-            // A node highlighted in the tree by the save sets the mode of an existing node again.
+            // A node highlighted in the tree by the save, or kept by an edit, sets the mode of an
+            // existing node again.
             this.currentResetNetNodeConfig = ResetNetNodeConfig.NewNetNode;
             saveChangesForNetNodes();
 
@@ -411,7 +414,8 @@ namespace EMapCamCoverage
                 currentMap.ListOfNetNode.Add(currentNetNodeEntity);
                 this.currentNetNodeNumber = currentNetNodeEntity.NetNodeNumber;
 
-                // Update net node entity in xml file
+                // Update net node entity in xml file before the new tree item's menu reads it
+                updateNetNodeEntityInXmlFile(currentNetNodeEntity, tempEmapFile);
                 if (isNetNodeIDChanged)
                 {
                     removeNetNodeFromNetNodeInfoTree(this.previousNetNodeID);
@@ -419,9 +423,10 @@ namespace EMapCamCoverage
                 }
                 else 
                 {
+                    currentResetNetNodeConfig = ResetNetNodeConfig.ExistingNetNode;
                 }
                 originalNetNodeEntity = null;
-                updateNetNodeEntityInXmlFile(currentNetNodeEntity, tempEmapFile);
+                refreshShownConnections();
             }
 
             // The add or edit is finished, so the camera tab and the node type choice come back.
@@ -879,6 +884,21 @@ namespace EMapCamCoverage
                 nc.IsVisible = isVisible;
 
                 map.ListOfConnections.Add(nc);
+            }
+        }
+
+        /// <summary>
+        /// The lines of the node whose connections are shown are built again from the file, so
+        /// they start and end where its devices now are.
+        /// </summary>
+        private void refreshShownConnections()
+        {
+            NetworkConnection shownConnection = (currentMap.ListOfConnections ?? new List<NetworkConnection>()).FirstOrDefault(nc => nc.IsVisible);
+            if (shownConnection != null)
+            {
+                NetNodeEntity nne = getNetNodeEntityInCurrentMap(shownConnection.OriginalNetNode);
+                updateConnectionsInMap(nne, true, ref currentMap);
+                displayConnectionsInCurrentMap(nne, false, false);
             }
         }
 
