@@ -660,9 +660,9 @@ namespace EMapCamCoverage
             tbMapName.TextChanged += tbMapName_TextChanged;
             tbMapName.IsEnabled = false;
 
-            // Show "Center Map" but disable it
+            // Show "Center Map", on while the map is panned off centre
             btnCenterMap.Visibility = Visibility.Visible;
-            btnCenterMap.IsEnabled = false;
+            btnCenterMap.IsEnabled = mapOffCenter;
 
             // Display the map type of the loaded map.
             switch (currentMap.MapType)

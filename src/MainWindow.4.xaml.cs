@@ -296,6 +296,7 @@ namespace EMapCamCoverage
                 if (camCountInSelectedMapXmlFile > 0)
                 {
                     HiddenEntity hiddenEntity = HiddenEntity.CircleSector;
+                    string tempFile = string.Empty;
                     // Both the temp file and the saved file are rewritten for every map in the
                     // list, not only the matching one. The matching one is the only map whose
                     // hidden list changes.
@@ -324,7 +325,6 @@ namespace EMapCamCoverage
                         }
                         //Add update to XML file.
                         updateHiddenEntityInXML(tempEmapFile, mapUidStr);
-                        string tempFile = string.Empty;
                         if (emapInternal)
                         {
                             tempFile = originalMapDirectory + originalMapFileName;
@@ -352,10 +352,13 @@ namespace EMapCamCoverage
                             }
                         }
                     }
+                    // As on Save Map, the recorder's export follows the written file.
+                    exportXmlForDVR(tempFile, false);
                 }
                 else
                 {
-                    string msg = string.Format(NO_CAMS_IN_MAP, tbMapName.Text);
+                    // The message names the map that was right-clicked.
+                    string msg = string.Format(NO_CAMS_IN_MAP, currentListOfMaps.Find(me => string.Compare(me.MapUid.ToString(), mapUidStr) == 0).MapName);
                     MessageBoxResult result = MessageBox.Show(msg, "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     currentMapTvi.IsSelected = false;
                     // The Unchecked handler is detached while the box is reset, so the reset is
@@ -393,6 +396,7 @@ namespace EMapCamCoverage
             {
                 HiddenEntity hiddenEntity = HiddenEntity.CircleSector;
                 string mapUidStr = miUnhideCoverageInMap.Tag.ToString();
+                string tempFile = string.Empty;
                 foreach (MapEntity me in currentListOfMaps)
                 {
                     if (string.Compare(me.MapUid.ToString(), mapUidStr) == 0)
@@ -415,7 +419,6 @@ namespace EMapCamCoverage
                     }
                     //Add update to XML file.
                     updateHiddenEntityInXML(tempEmapFile, mapUidStr);
-                    string tempFile = string.Empty;
                     if (emapInternal)
                     {
                         tempFile = originalMapDirectory + originalMapFileName;
@@ -443,6 +446,7 @@ namespace EMapCamCoverage
                         }
                     }
                 }
+                exportXmlForDVR(tempFile, false);
             }
             else
             {
@@ -596,6 +600,7 @@ namespace EMapCamCoverage
                     {
                         updateOriginalEmapFile();
                     }
+                    exportXmlForDVR(savedEmapFile, false);
                 }
             }
             else

@@ -614,7 +614,7 @@ namespace EMapCamCoverage
                 bl = true;
 
                 btnCenterMap.Visibility = Visibility.Visible;
-                btnCenterMap.IsEnabled = false;
+                btnCenterMap.IsEnabled = mapOffCenter;
             }
             return bl;
         }

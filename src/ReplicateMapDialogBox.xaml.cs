@@ -569,6 +569,11 @@ namespace EMapCamCoverage
                             // original map's added cameras, so the lookup finds it.
                             addedCam = getAddedCamElement(originalMapElement, origChannel);
                             addedCam.Attribute("Channel").Value = x.Value.ToString();
+                            // The copy is not connected, and has the microphone of its own
+                            // channel's camera in the camera list.
+                            addedCam.Elements("Connection").Remove();
+                            addedCam.SetAttributeValue("Microphone", configLayout.Descendants("Camera")
+                                .First(c => Convert.ToInt32(c.Attribute("Channel").Value) == x.Value).Attribute("Microphone").Value);
                             newMapElement.Add(addedCam);
                         }
                     }

@@ -975,7 +975,8 @@ namespace EMapCamCoverage
         private void rbLoadOtherMaps_Checked(object sender, RoutedEventArgs e)
         {
             isNewMap = false;
-            
+            // The map shown picked in the list, or the last map while none is picked.
+            mapUid = (cbListOfOtherMaps.SelectedItem != null) ? ((ComboBoxMapItem)cbListOfOtherMaps.SelectedItem).MapUID : lastMapUid;
             cbListOfOtherMaps.Visibility = Visibility.Visible;
         }
 
