@@ -45,16 +45,9 @@ namespace EMapCamCoverage
             currentNetNodeEntity = nne;
             currentNetNodeEntity.ShowConnections = true;
 
-            // Display connections for each net node entities
-            for (int i = 0; i < currentNetNodeEntity.NetworkConnections.Count; i++)
-            {
-                NetworkConnection nc = currentNetNodeEntity.NetworkConnections[i];
-                nc.IsVisible = true;
-            }
-
-            // The XML file decides whether anything is shown. The in-memory connections are
-            // already marked visible above, but the file and the map are only updated when the
-            // file lists at least one endpoint for this node.
+            // The XML file decides whether anything is shown. The file and the map are only
+            // updated, and the shown lines built from the file, when it lists at least one
+            // endpoint for this node.
             List<Tuple<int, int, bool>> endpoints = XmlFileHandler.
                 GetAddedConnectionEndpointsForNetNode(nne, tempEmapFile, this, backupSavedXmlFile);
             if (endpoints.Count > 0)

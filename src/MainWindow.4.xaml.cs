@@ -832,7 +832,10 @@ namespace EMapCamCoverage
                             nnc.IsVisible = false;
                         }
                     }
+                    // The lines of another node that stay shown are drawn again.
+                    displayConnectionsInCurrentMap(null, true, false);
                 }
+                uncheckShowConnectionForNetNode(currentNetNodeEntity);
 
                 if (currentNetNodeEntity.NetworkConnections != null && currentNetNodeEntity.NetworkConnections.Count > 0)
                 {

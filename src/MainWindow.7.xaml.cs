@@ -53,7 +53,8 @@ namespace EMapCamCoverage
                 {
                     // The old sector is on the canvas only when it is not hidden, so it is removed
                     // only in that case. A new sector is then always added, which also makes a
-                    // hidden sector visible again once the reach changes.
+                    // hidden sector visible while the camera is edited; on a map with hidden
+                    // coverage the camera save hides it again.
                     tbOrientationInDegree.Foreground = Brushes.Black;
                     if (!currentCircleSector.IsHidden)
                         cvLayoutPane.Children.Remove(currentCircleSector);

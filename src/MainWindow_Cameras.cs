@@ -300,6 +300,13 @@ namespace EMapCamCoverage
 
         private void saveChangesForCameras()
         {
+            // The sector shown while the camera was changed takes the map's hidden coverage back.
+            if (currentCameraEntity != null && currentMap.ListOfHiddenEntity.Contains(HiddenEntity.CircleSector))
+            {
+                cvLayoutPane.Children.Remove(currentCameraEntity.CircleSector);
+                currentCameraEntity.CircleSector.IsHidden = true;
+            }
+
             if (isAddingCam)
             {
                 // Add was clicked but no icon was dropped: there is no new camera to save.
@@ -486,7 +493,8 @@ namespace EMapCamCoverage
                     cvLayoutPane.Children.Remove(currentCircleSector);
                 }
 
-                // As for the reach, the sector is rebuilt and turned to the camera's orientation.
+                // As for the reach, the sector is rebuilt, shown and turned to the camera's
+                // orientation; on a map with hidden coverage the camera save hides it again.
                 currentCircleSector = new CircleSector(sliderAovRange.Value, currentCircleSector.Reach, currentCircleSector.PointClickedOnCanvas);
                 cvLayoutPane.Children.Add(currentCircleSector);
                 Canvas.SetLeft(currentCircleSector, currentCircleSector.LocOnCanvasX);
