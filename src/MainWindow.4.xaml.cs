@@ -352,8 +352,10 @@ namespace EMapCamCoverage
                             }
                         }
                     }
-                    // As on Save Map, the recorder's export follows the written file.
-                    exportXmlForDVR(tempFile, false);
+                    // As on Save Map, the recorder's export follows the written file. It draws the
+                    // shown map again, so during a new map the next Save Map exports.
+                    if (currentMap != null)
+                        exportXmlForDVR(tempFile, false);
                 }
                 else
                 {
@@ -446,7 +448,8 @@ namespace EMapCamCoverage
                         }
                     }
                 }
-                exportXmlForDVR(tempFile, false);
+                if (currentMap != null)
+                    exportXmlForDVR(tempFile, false);
             }
             else
             {

@@ -427,7 +427,12 @@ namespace EMapCamCoverage
                         }
                         // Order matters: network nodes and the map are removed from the temp file
                         // before the camera info list is rebuilt from that same file, so the list
-                        // no longer includes this map's cameras.
+                        // no longer includes this map's cameras. First the map's cameras and
+                        // nodes leave every EndPoint, so no other device stays connected to them.
+                        foreach (CameraEntity ce in currentMap.ListOfCamera)
+                            updateEndPointsInXmlFile(ce.CameraBasicInfo.Channel, DeviceType.Camera, 0, tempEmapFile);
+                        foreach (NetNodeEntity nne in currentMap.ListOfNetNode)
+                            updateEndPointsInXmlFile(nne.NetNodeNumber.NetNodeID, nne.NetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, 0, tempEmapFile);
                         removeAllNetNodeInCurrentMapFromXmlFile(tempEmapFile);
                         removeAllNetNodesInOneMapFromTree(currentMap);
                         removeNetNodeEntityFromLayoutCanvas();

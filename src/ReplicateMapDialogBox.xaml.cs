@@ -151,9 +151,11 @@ namespace EMapCamCoverage
 
                 IEnumerable<XElement> camList = configLayout.Descendants("Camera");
                 // Matching on the parent's UID keeps only AddedCam elements that sit directly
-                // under this map.
+                // under this map. As when the map is loaded, only visible ones are listed; a
+                // camera the recorder dropped stays in the map hidden and has no Camera.
                 IEnumerable<XElement> addedCamList = from ac in configLayout.Descendants("AddedCam")
                                                      where string.Compare(ac.Parent.Attribute("UID").Value, mapUid) == 0 // current map
+                                                        && String.Compare(ac.Attribute("Visible").Value, "true", true) == 0
                                                      select ac;
 
                 // add decsriptions from camera config
@@ -161,9 +163,8 @@ namespace EMapCamCoverage
                 {
                     int channel = Convert.ToInt32(addedCam.Attribute("Channel").Value);
 
-                    // Channel is the key that links AddedCam to Camera. If no Camera has this
-                    // channel, SingleOrDefault returns null and reading Attribute throws. If two
-                    // do, Single throws. Either way the code lands in the restart path below.
+                    // Channel is the key that links AddedCam to Camera; a listed AddedCam has
+                    // exactly one.
                     string camName = camList.Where(c => Convert.ToInt32(c.Attribute("Channel").Value) == channel).SingleOrDefault().Attribute("Name").Value;
                     // Dictionary.Add throws on a duplicate channel, so two AddedCams on one
                     // channel in this map also lead to the restart path.
