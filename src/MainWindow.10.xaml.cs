@@ -677,7 +677,7 @@ namespace EMapCamCoverage
             if (isNetNodeIDChanged && previousNetNodeID != 0)
             {
                 connections = removeNetNodeEntityFromXmlFile(previousNetNodeID, xmlfile, nne.NetNodeType);
-                updateEndPointsInXmlFile(previousNetNodeID, nne.NetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, nne.NetNodeNumber.NetNodeID, xmlfile);
+                updateEndPointsInXmlFile(previousNetNodeID, getDeviceType(nne.NetNodeType), nne.NetNodeNumber.NetNodeID, xmlfile);
             }
             else
             {
@@ -713,6 +713,14 @@ namespace EMapCamCoverage
                 errorMessage = string.Format(Utilities.MISSING_VALID_INFO_IN_XMLFILE, errorMessage) + "\n" + Utilities.PROGRAM_RESTART_MESSAGE;
                 Utilities.RestartEmapForXmlFileExceptions(this, errorMessage, Utilities.CAPTION_FOR_EXCEPTION_IN_XMLFILE, MessageBoxButton.OK, MessageBoxImage.Error, this.backupSavedXmlFile);
             }
+        }
+
+        /// <summary>
+        /// The DeviceType by which EndPoints name a switch or an antenna.
+        /// </summary>
+        private static DeviceType getDeviceType(NetNodeType netNodeType)
+        {
+            return netNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna;
         }
 
         private void saveNetNodeEntityInXmlFile(NetNodeEntity nne, string xmlfile, XElement connections = null)

@@ -432,7 +432,7 @@ namespace EMapCamCoverage
                         foreach (CameraEntity ce in currentMap.ListOfCamera)
                             updateEndPointsInXmlFile(ce.CameraBasicInfo.Channel, DeviceType.Camera, 0, tempEmapFile);
                         foreach (NetNodeEntity nne in currentMap.ListOfNetNode)
-                            updateEndPointsInXmlFile(nne.NetNodeNumber.NetNodeID, nne.NetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, 0, tempEmapFile);
+                            updateEndPointsInXmlFile(nne.NetNodeNumber.NetNodeID, getDeviceType(nne.NetNodeType), 0, tempEmapFile);
                         removeAllNetNodeInCurrentMapFromXmlFile(tempEmapFile);
                         removeAllNetNodesInOneMapFromTree(currentMap);
                         removeNetNodeEntityFromLayoutCanvas();

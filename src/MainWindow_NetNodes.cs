@@ -166,7 +166,7 @@ namespace EMapCamCoverage
                     currentMap.ListOfNetNode.Remove(currentNetNodeEntity);
                     removeNetNodeEntityFromCanvas(currentNetNodeEntity, cvLayoutPane);
                     removeNetNodeEntityFromXmlFile(currentNetNodeEntity.NetNodeNumber.NetNodeID, tempEmapFile, currentNetNodeType);
-                    updateEndPointsInXmlFile(netNodeID, currentNetNodeType == NetNodeType.SwitchNode ? DeviceType.Switch : DeviceType.Antenna, 0, tempEmapFile);
+                    updateEndPointsInXmlFile(netNodeID, getDeviceType(currentNetNodeType), 0, tempEmapFile);
                     removeNetNodeFromNetNodeInfoTree(netNodeID);
                     // The node's connections and the lines ending at it leave the map's list, and
                     // the lines still shown are drawn again without them.
