@@ -321,6 +321,8 @@ namespace EMapCamCoverage
             tabGroup.SelectedIndex = 0;
             deselectMapTreeViewItems(true, string.Empty);
             deselectCamTreeViewItems(true, 0);
+            deselectNetNodeTreeViewItems(true, 0, NetNodeType.SwitchNode);
+            deselectNetNodeTreeViewItems(true, 0, NetNodeType.AntennaNode);
 
             #region Map from Reload
 
@@ -434,6 +436,11 @@ namespace EMapCamCoverage
                         foreach (NetNodeEntity nne in currentMap.ListOfNetNode)
                             updateEndPointsInXmlFile(nne.NetNodeNumber.NetNodeID, getDeviceType(nne.NetNodeType), 0, tempEmapFile);
                         removeAllNetNodeInCurrentMapFromXmlFile(tempEmapFile);
+                        // No camera or node item stays selected, so removing this map's items
+                        // selects no item of another map.
+                        deselectCamTreeViewItems(true, 0);
+                        deselectNetNodeTreeViewItems(true, 0, NetNodeType.SwitchNode);
+                        deselectNetNodeTreeViewItems(true, 0, NetNodeType.AntennaNode);
                         removeAllNetNodesInOneMapFromTree(currentMap);
                         removeNetNodeEntityFromLayoutCanvas();
                         removeCurrentMapFromXmlFile(removeCurrentMapPiece, tempEmapFile);
