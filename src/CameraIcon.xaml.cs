@@ -218,11 +218,12 @@ namespace EMapCamCoverage
                 cameraIcon.Data = myPathGeometry;
                 cameraIcon.Fill = new SolidColorBrush(colorOtherCameraIcon);
                 cvCameraIconControl.Children.Add(cameraIcon);
+                cameraIcon.MouseLeftButtonDown += new MouseButtonEventHandler(ciPath_MouseLeftButtonDown);
+                cameraIcon.MouseLeave += new MouseEventHandler(ciPath_MouseLeave);
 
-                // A new Path is needed for the lens so it can carry the red fill. Only this lens
-                // Path receives the mouse handlers wired at the end, so in the mic-on case clicks
-                // on the body do not set IsClicked. The lens Path has no Stroke, so it is drawn
-                // without an outline.
+                // A new Path is needed for the lens so it can carry the red fill. The body Path
+                // gets its mouse handlers just above and the lens Path those wired at the end. The
+                // lens Path has no Stroke, so it is drawn without an outline.
                 cameraIcon = new System.Windows.Shapes.Path();
                 myPathFigureCollection = new PathFigureCollection();
                 myPathGeometry = new PathGeometry();

@@ -127,10 +127,12 @@ namespace EMapCamCoverage
                 {
                     populateListBoxOfAddedConnections();
                     // Detach the Checked handler while the stored state is loaded, so that setting
-                    // the initial value does not set showConnections or enable OK as if the user
-                    // had clicked. Reattach it right after.
+                    // the initial value does not enable OK as if the user had clicked. Reattach it
+                    // right after. showConnections starts from the stored state, which a close
+                    // without OK or Cancel then keeps.
                     cbxShowConnectionsInMapNow.Checked -= new RoutedEventHandler(cbxShowConnectionsInMapNow_Checked);
                     cbxShowConnectionsInMapNow.IsChecked = XmlFileHandler.CheckShowConnectionsInMapNow(nne, tempEmapFile, mainWindow, backupSavedXmlFile);
+                    this.showConnections = cbxShowConnectionsInMapNow.IsChecked.Value;
                     cbxShowConnectionsInMapNow.Checked += new RoutedEventHandler(cbxShowConnectionsInMapNow_Checked);
                 }
 
@@ -201,7 +203,7 @@ namespace EMapCamCoverage
                     cbListOfDeviceInMap.IsEnabled = false;
                     cbListOfDeviceInMap.Text = "N/A";
                     btnConnect.Visibility = System.Windows.Visibility.Visible;
-                    btnConnect.IsEnabled = true;
+                    btnConnect.IsEnabled = false;
 
                     cbListOfDeviceInMap.SelectedIndex = -1;
                 }
@@ -437,11 +439,8 @@ namespace EMapCamCoverage
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            //we need to make this control forecefully 'on' if they originally turned it on
-            if (cbxShowConnectionsInMapNow.IsChecked.Value)
-            {
-                this.showConnections = true;
-            }
+            //the file is written only on OK, so it still holds the choice the dialog opened with
+            this.showConnections = XmlFileHandler.CheckShowConnectionsInMapNow(netNodeItself, tempEmapFile, mainWindow, backupSavedXmlFile);
             this.DialogResult = false;
         }
 

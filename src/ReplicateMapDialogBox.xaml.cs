@@ -261,7 +261,7 @@ namespace EMapCamCoverage
 
         private void tbNewMapName_GotMouseCapture(object sender, MouseEventArgs e)
         {
-            // This puts the caret at the front, so the next key press hits the SelectionStart == 0
+            // This puts the caret at the front, so the first key press hits the SelectionStart == 0
             // check in KeyDown and replaces the whole suggested name.
             tbNewMapName.SelectionStart = 0;
         }
@@ -271,14 +271,15 @@ namespace EMapCamCoverage
             if (initializingMapName)
             {
                 initializingMapName = false;
-            }
 
-            // Any key pressed with the caret at position 0 clears the box. That covers typing,
-            // Backspace and Delete alike, and it happens before the key itself is applied.
-            if (tbNewMapName.SelectionStart == 0)  // cursor at front textbox; first key pressed or backspace key/delete key
-            {
-                tbNewMapName.Text = "";
-                tbNewMapName.Foreground = Brushes.Green;
+                // Only the first key on the suggested name clears the box, with the caret at
+                // position 0. That covers typing, Backspace and Delete alike, and it happens before
+                // the key itself is applied; Tab and the arrow keys keep the suggestion.
+                if (tbNewMapName.SelectionStart == 0 && !Utilities.IsNavigationKey(e.Key))  // cursor at front textbox; first key pressed or backspace key/delete key
+                {
+                    tbNewMapName.Text = "";
+                    tbNewMapName.Foreground = Brushes.Green;
+                }
             }
         }
 
@@ -479,6 +480,7 @@ namespace EMapCamCoverage
             {
                 tbNewMapName.Text = originalMapName + " (copy)";
                 tbNewMapName.Foreground = Brushes.Red;
+                initializingMapName = true;
             }
             else
             {

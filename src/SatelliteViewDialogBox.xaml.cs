@@ -177,19 +177,19 @@ namespace EMapCamCoverage
         }
 
         /// <summary>
-        /// When mouse is clicked in StreetTextBox the cursor is moved to the front, so the next key press clears the existing text.
+        /// When mouse is clicked in StreetTextBox the cursor is moved to the front, so the first typed key clears the stored text.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void tbStreet_GotMouseCapture(object sender, MouseEventArgs e)
         {
-            // Moving the caret to the start arms the clear in KeyDown, so the next key in this box
-            // replaces the whole text.
+            // Moving the caret to the start arms the clear in KeyDown, so the first typed key in
+            // this box replaces the whole stored text.
             tbStreet.SelectionStart = 0;
         }                
         
         /// <summary>
-        /// When key is pressed in StreetTextBox and if it's at the front cursor position , then all existing text will be removed.
+        /// When the first key typed in StreetTextBox after the stored location was filled in is at the front cursor position, then all existing text will be removed.
         /// Otherwise not.
         /// </summary>
         /// <param name="sender"></param>
@@ -200,20 +200,20 @@ namespace EMapCamCoverage
             {
                 initStreet = false;
                 txtblkLastLocation.Visibility = Visibility.Hidden;
-            }
 
-            // Any key with the caret at position 0 clears the text, arrow and tab keys included,
-            // not only on the first press.
-            if (tbStreet.SelectionStart == 0)
-            {
-                tbStreet.Text = "";
+                // Only the first key after the stored location was filled in clears it, and only
+                // a key that types with the caret at position 0; Tab and the arrow keys keep it.
+                if (tbStreet.SelectionStart == 0 && !Utilities.IsNavigationKey(e.Key))
+                {
+                    tbStreet.Text = "";
+                }
             }
 
             txtblkMissingLocationInfo.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
-        /// When mouse is clicked in CityTextBox the cursor is moved to the front, so the next key press clears the existing text.
+        /// When mouse is clicked in CityTextBox the cursor is moved to the front, so the first typed key clears the stored text.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -223,7 +223,7 @@ namespace EMapCamCoverage
         }
 
         /// <summary>
-        /// When key is pressed in CityTextBox and if it's at the front cursor position , then all existing text will be removed.
+        /// When the first key typed in CityTextBox after the stored location was filled in is at the front cursor position, then all existing text will be removed.
         /// Otherwise not.
         /// </summary>
         /// <param name="sender"></param>
@@ -234,17 +234,17 @@ namespace EMapCamCoverage
             {
                 initCity = false;
                 txtblkLastLocation.Visibility = Visibility.Hidden;
-            }
-            if (tbCity.SelectionStart == 0)
-            {
-                tbCity.Text = "";
+                if (tbCity.SelectionStart == 0 && !Utilities.IsNavigationKey(e.Key))
+                {
+                    tbCity.Text = "";
+                }
             }
 
             txtblkMissingLocationInfo.Visibility = Visibility.Hidden;
         }
 
         /// <summary>
-        /// When mouse is clicked in ZipTextBox the cursor is moved to the front, so the next key press clears the existing text.
+        /// When mouse is clicked in ZipTextBox the cursor is moved to the front, so the first typed key clears the stored text.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -254,7 +254,7 @@ namespace EMapCamCoverage
         }
 
         /// <summary>
-        /// When key is pressed in ZipTextBox and if it's at the front cursor position , then all existing text will be removed.
+        /// When the first key typed in ZipTextBox after the stored location was filled in is at the front cursor position, then all existing text will be removed.
         /// Otherwise not.
         /// </summary>
         /// <param name="sender"></param>
@@ -265,10 +265,10 @@ namespace EMapCamCoverage
             {
                 initZip = false;
                 txtblkLastLocation.Visibility = Visibility.Hidden;
-            }
-            if (tbZip.SelectionStart == 0)
-            {
-                tbZip.Text = "";
+                if (tbZip.SelectionStart == 0 && !Utilities.IsNavigationKey(e.Key))
+                {
+                    tbZip.Text = "";
+                }
             }
 
             txtblkMissingLocationInfo.Visibility = Visibility.Hidden;

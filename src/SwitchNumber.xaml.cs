@@ -80,6 +80,7 @@ namespace EMapCamCoverage
             // The label is "SW" followed by the id, for example "SW3".
             switchNumber.Text = "SW"+switchId;
             switchNumber.FontWeight = FontWeights.Bold;
+            switchNumber.FontSize = font_Size;
             if (current)
             {
                 switchNumber.Foreground = Brushes.White;

@@ -156,19 +156,21 @@ namespace EMapCamCoverage
             {
                 try
                 {
-                    FileStream f = File.OpenRead(uri);
-                    if (f != null)
+                    using (FileStream f = File.OpenRead(uri))
                     {
-                        objImage.BeginInit();
-                        // OnLoad makes the image read the file fully during EndInit, so the file
-                        // can be closed right after.
-                        objImage.CacheOption = BitmapCacheOption.OnLoad;
-                        objImage.StreamSource = f;
-                        objImage.EndInit();
+                        if (f != null)
+                        {
+                            objImage.BeginInit();
+                            // OnLoad makes the image read the file fully during EndInit, so the file
+                            // can be closed right after.
+                            objImage.CacheOption = BitmapCacheOption.OnLoad;
+                            objImage.StreamSource = f;
+                            objImage.EndInit();
+                        }
+                        // A failure to open or decode the map background falls into the catch and
+                        // starts backup recovery; the using block has closed the file by then.
+                        f.Close();
                     }
-                    // Skipped when OpenRead throws; a failure to open or decode the map background
-                    // falls into the catch and starts backup recovery.
-                    f.Close();
                 }
                 catch
                 {
@@ -221,6 +223,16 @@ namespace EMapCamCoverage
                 tempRegistryKey = registryKey.CreateSubKey(subkeyPath);
             //Set the new value.
             tempRegistryKey.SetValue(applicationName, 9000);
+            tempRegistryKey.Close();
+        }
+
+        /// <summary>
+        /// Tab, the arrow keys, Home, End, PageUp and PageDown move the caret or the focus and type
+        /// nothing.
+        /// </summary>
+        public static bool IsNavigationKey(System.Windows.Input.Key key)
+        {
+            return key == System.Windows.Input.Key.Tab || (key >= System.Windows.Input.Key.PageUp && key <= System.Windows.Input.Key.Down);
         }
 
         public static string GetApplicationName()
