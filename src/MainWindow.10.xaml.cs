@@ -43,15 +43,15 @@ namespace EMapCamCoverage
 
             nne = getNetNodeEntityInCurrentMap(nne);
             currentNetNodeEntity = nne;
-            currentNetNodeEntity.ShowConnections = true;
 
-            // The XML file decides whether anything is shown. The file and the map are only
-            // updated, and the shown lines built from the file, when it lists at least one
-            // endpoint for this node.
+            // The XML file decides whether anything is shown. The node's flag, the file and the
+            // map are only updated, and the shown lines built from the file, when it lists at
+            // least one endpoint for this node.
             List<Tuple<int, int, bool>> endpoints = XmlFileHandler.
                 GetAddedConnectionEndpointsForNetNode(nne, tempEmapFile, this, backupSavedXmlFile);
             if (endpoints.Count > 0)
             {
+                currentNetNodeEntity.ShowConnections = true;
                 XmlFileHandler.
                 UpdateShowConnectionsInXmlFile(nne, true, true, tempEmapFile, this, backupSavedXmlFile);
 
@@ -257,11 +257,10 @@ namespace EMapCamCoverage
                 return;
             }
 
-            // The item's Tag carries the node ID and the owning map's UID. These are read before
+            // The item's Tag carries the node ID and the owning map's UID. The UID is read before
             // the map check so that a node on a different map is refused while the current map is
-            // being edited.
+            // being edited; the node ID is taken only once the pick is accepted.
             AddedNetNodeTag nnTag = (AddedNetNodeTag)currentNetNodeTvi.Tag;
-            currentSelectedNetNodeId = nnTag.NnId;
             string mapUidStr = nnTag.MapUidStr;
 
             if (isMapBeingEdited)
@@ -281,6 +280,7 @@ namespace EMapCamCoverage
                     return;
                 }
             }
+            currentSelectedNetNodeId = nnTag.NnId;
 
             btnEdit.Content = "Edit Map";
             currentResetNetNodeConfig = ResetNetNodeConfig.ExistingNetNode;

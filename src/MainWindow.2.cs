@@ -313,8 +313,8 @@ namespace EMapCamCoverage
 
         /// <summary>
         /// Replaces imageImport's render transform with a fresh scale then translate pair, and
-        /// hooks up the mouse and slider handlers that drive it. Any earlier scale or offset is
-        /// discarded.
+        /// hooks up the mouse and slider handlers that drive it, each once: a handler attached by
+        /// an earlier call is detached first. Any earlier scale or offset is discarded.
         /// </summary>
         private void imageImportTransformInit()
         {
@@ -325,6 +325,10 @@ namespace EMapCamCoverage
             tg.Children.Add(translateTransform);
             imageImport.RenderTransform = tg;
 
+            this.imageImport.MouseWheel -= new System.Windows.Input.MouseWheelEventHandler(this.imageImport_MouseWheel_Zooming);
+            disableImageImportPanning();
+            this.sliderZoomScale.ValueChanged -= new System.Windows.RoutedPropertyChangedEventHandler<double>(this.sliderZoomScale_ValueChanged);
+            this.sliderZoomScale.MouseDoubleClick -= new System.Windows.Input.MouseButtonEventHandler(this.sliderRestoreScalingFactor);
             this.imageImport.MouseWheel += new System.Windows.Input.MouseWheelEventHandler(this.imageImport_MouseWheel_Zooming);
             this.imageImport.MouseLeftButtonDown
                 += new System.Windows.Input.MouseButtonEventHandler(this.imageImport_MouseLeftButtonDown_Panning);

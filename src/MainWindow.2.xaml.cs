@@ -251,9 +251,15 @@ namespace EMapCamCoverage
                         }
                     }
 
-                    // If no map matched, activeMap stays null and reading MapName below throws.
-                    // This branch has no null check.
-                    currentMap = activeMap;
+                    // If no map matched, the last map listed (left in currentMap by the loop) is
+                    // opened, and it is recorded as current in the saved file and the working copy
+                    // that edits act on, as for a launch from the recorder.
+                    if (activeMap == null && currentMap != null)
+                    {
+                        updateLastMapInXml(currentSavedEmapXml, currentMap.MapUid.ToString());
+                        updateLastMapInXml(tempEmapFile, currentMap.MapUid.ToString());
+                    }
+                    currentMap = activeMap ?? currentMap;
 
                     foreach (NetNodeEntity netNode in listOfNetNodes)
                     {

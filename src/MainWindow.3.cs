@@ -858,6 +858,7 @@ namespace EMapCamCoverage
             // size. Anything outside the bitmap is clipped.
             g.CopyFromScreen((int)ptViewScreen.X, (int)ptViewScreen.Y,
                 0, 0, new System.Drawing.Size((int)pixelSize.Width, (int)pixelSize.Height));
+            g.Dispose();
 
             RenderTargetBitmap renderBmp = new RenderTargetBitmap(
                 (int)svAfterModified.Width, (int)svAfterModified.Height, dpi, dpiY, PixelFormats.Default);
@@ -875,6 +876,7 @@ namespace EMapCamCoverage
             // The returned image comes from the screen copy in bmp. The JPEG rendered into
             // memStream is not used.
             BitmapImage bmpToBeReturned = Utilities.Bitmap2BitmapImage(bmp);
+            bmp.Dispose();
 
             return bmpToBeReturned;
         }

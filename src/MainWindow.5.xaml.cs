@@ -420,8 +420,7 @@ namespace EMapCamCoverage {
                         movingOffset = offsetClickOnIcon(currentCameraEntity.Location, movingIconStart); //current loc, loc after clicking screen
                         movingStarted = true;
                     }
-                    // These handlers are added on every drag start, and the button-up handler is
-                    // never removed, so it accumulates across drags.
+                    // These handlers are added on every drag start and removed on button up.
                     cvLayoutPane.MouseMove += new System.Windows.Input.MouseEventHandler(cvLayoutPane_MouseMove_MoveCameraIcon);
                     cvLayoutPane.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonUp_MoveCameraIcon);
                     currentCameraIcon.IsClicked = false;
@@ -470,6 +469,7 @@ namespace EMapCamCoverage {
         private void cvLayoutPane_MouseLeftButtonUp_MoveCameraIcon(object sender, System.Windows.Input.MouseButtonEventArgs e) {
             cvLayoutPane.ReleaseMouseCapture();
             cvLayoutPane.MouseMove -= new System.Windows.Input.MouseEventHandler(cvLayoutPane_MouseMove_MoveCameraIcon);
+            cvLayoutPane.MouseLeftButtonUp -= new System.Windows.Input.MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonUp_MoveCameraIcon);
             movingStarted = false; //-> move ended
         }//end of cvLayoutPane_MouseLeftButtonUp_MoveCameraIcon
         private void cvLayoutPane_MouseLeftButtonDown_DropNetNodeIcon(object sender, MouseButtonEventArgs e) {
@@ -589,7 +589,9 @@ namespace EMapCamCoverage {
                 movingIconMidPoint = e.GetPosition(cvLayoutPane);
                 System.Windows.Vector moveVec = movingIconMidPoint - movingIconStart;
                 System.Windows.Point newLoc = new System.Windows.Point(origLoc.X + moveVec.X, origLoc.Y + moveVec.Y);
-                movingIconStart = newLoc;
+                // The next delta is measured from this mouse point, so the grab point stays under
+                // the cursor.
+                movingIconStart = movingIconMidPoint;
                 currentSwitchIcon = new SwitchIcon(newLoc, 1.0, true);
                 // The switch id is read from the previous currentSwitchNumber before that field is
                 // replaced.
@@ -604,6 +606,7 @@ namespace EMapCamCoverage {
         private void cvLayoutPane_MouseLeftButtonUp_MoveNetNodeIcon(object sender, MouseButtonEventArgs e) {
             cvLayoutPane.ReleaseMouseCapture();
             cvLayoutPane.MouseMove -= new MouseEventHandler(cvLayoutPane_MouseMove_MoveNetNodeIcon);
+            cvLayoutPane.MouseLeftButtonUp -= new MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonUp_MoveNetNodeIcon);
             movingStarted = false; //-> move ended
         }//end of cvLayoutPane_MouseLeftButtonUp_MoveNetNodeIcon
 
@@ -613,6 +616,7 @@ namespace EMapCamCoverage {
         private void cvLayoutPane_MouseLeftButtonUp_MoveSwitchIcon(object sender, MouseButtonEventArgs e) {
             cvLayoutPane.ReleaseMouseCapture();
             cvLayoutPane.MouseMove -= new MouseEventHandler(cvLayoutPane_MouseMove_MoveSwitchIcon);
+            cvLayoutPane.MouseLeftButtonUp -= new MouseButtonEventHandler(cvLayoutPane_MouseLeftButtonUp_MoveSwitchIcon);
         }//end of cvLayoutPane_MouseLeftButtonUp_MoveSwitchIcon
 
         private void cvLayoutPane_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e) {

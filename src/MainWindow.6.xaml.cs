@@ -66,12 +66,12 @@ namespace EMapCamCoverage
                     st.ScaleX = overSizedScaleUpInitValue;
                     st.ScaleY = overSizedScaleUpInitValue;
                 }
-                else if (tgtVal < 1)
+                else if (tgtVal <= 1)
                 {                    
                     st.ScaleX = 1;
                     st.ScaleY = 1;
-                    // Falling below 1 snaps back to the uniform fit, so the image fills the pane
-                    // again.
+                    // Falling to 1 or below snaps back to the uniform fit, so the image fills the
+                    // pane again.
                     imageImport.Stretch = Stretch.Uniform;                
                 }                
             }
@@ -328,6 +328,9 @@ namespace EMapCamCoverage
         private void btnEnableCrop_Click(object sender, RoutedEventArgs e)
         {
             croppingDone = false;
+            // A new crop starts with no frame, as after a reset, so a frame of an earlier crop is
+            // not shaded again.
+            croppingFrameRect.Size = new Size(0, 0);
             btnCropView.Visibility = Visibility.Collapsed;
             btnCenterView.IsEnabled = false;
             btnCaptureView.IsEnabled = false;
@@ -421,7 +424,8 @@ namespace EMapCamCoverage
             // The rotation always starts at 0 for a new crop, so the angle label and the transform
             // stay in step.
             croppedRotationAngle = 0;
-            txtblkRotationAngle.Text = Convert.ToInt32(croppedRotationAngle).ToString() + "°";
+            rotateCroppedView(croppedRotationAngle);
+            btnCancelRotation.IsEnabled = false;
 
             CroppedBitmap cb = null;
             // The rectangle is truncated to whole pixels; fractions of a pixel are dropped, not

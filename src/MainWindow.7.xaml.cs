@@ -562,11 +562,15 @@ namespace EMapCamCoverage
             double dpiY = SYSTEMDISPLAY_DPI;
 
             // The pan offset is reset to zero so the bitmap captures the canvas from its origin
-            // rather than from the panned view. This assumes RenderTransform is a TransformGroup
-            // that holds a TranslateTransform, and the cast or First throws otherwise.
+            // rather than from the panned view, and put back after rendering. This assumes
+            // RenderTransform is a TransformGroup that holds a TranslateTransform, and the cast or
+            // First throws otherwise.
+            TranslateTransform translate = null;
+            Point pan = new Point(0, 0);
             if (cv.RenderTransform != null)
             {
-                var translate = (TranslateTransform)((TransformGroup)cv.RenderTransform).Children.First(tr => tr is TranslateTransform);
+                translate = (TranslateTransform)((TransformGroup)cv.RenderTransform).Children.First(tr => tr is TranslateTransform);
+                pan = new Point(translate.X, translate.Y);
                 translate.X = 0;
                 translate.Y = 0;
             }
@@ -584,6 +588,11 @@ namespace EMapCamCoverage
             cv.Arrange(rect);
 
             rtb.Render(cv);
+            if (translate != null)
+            {
+                translate.X = pan.X;
+                translate.Y = pan.Y;
+            }
 
             // After rendering, the canvas is arranged again so it is centred inside the pan and
             // zoom border, restoring its place on screen.

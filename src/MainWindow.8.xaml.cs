@@ -727,8 +727,8 @@ namespace EMapCamCoverage
         {
             bool saved = false;
             string saveProcess = "Saving map changes to XML file...";
-            // If the temp file or the save folder is missing, nothing is copied, yet the method
-            // still reports success further down.
+            // If the temp file or the save folder is missing, nothing is copied and the method
+            // reports that nothing was saved.
             if (File.Exists(tempEmapFile) && Directory.Exists(savedFilePath))
             {
                 if (mapNameIsChanged)
@@ -930,9 +930,9 @@ namespace EMapCamCoverage
                         }
                     }
                 }
+
+                saved = true;
             }
-            
-            saved = true;
 
             //Dynamically redisplay saved map legend
             redisplayMapLegend();

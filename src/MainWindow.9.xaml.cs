@@ -68,8 +68,9 @@ namespace EMapCamCoverage
                 double printingZoomFactor = 1.0;    // 1 is 100.0%.
                 bool isToBePrintedSideways = false;
 
-                // A wider-than-tall image is treated as sideways; the ratios below pair image
-                // sides with page sides based on both orientations.
+                // A wider-than-tall image is treated as sideways. The visual is not rotated, so
+                // in every case the ratios below pair the image width with the page width and the
+                // image height with the page height.
                 if (bmpImage.Width > bmpImage.Height)       // If the width is greater than height, we print it sideways.
                 {
                     isToBePrintedSideways = true;
@@ -97,13 +98,13 @@ namespace EMapCamCoverage
                 {
                     if (printAreaWidth > printAreaHeight)
                     {
-                        zoomFactorFromWidthRatio = (printAreaWidth / bmpImage.Height);
-                        zoomFactorFromHeightRatio = (printAreaHeight / bmpImage.Width);
+                        zoomFactorFromWidthRatio = (printAreaWidth / bmpImage.Width);
+                        zoomFactorFromHeightRatio = (printAreaHeight / bmpImage.Height);
                     }
                     else
                     {
-                        zoomFactorFromWidthRatio = (printAreaHeight / bmpImage.Width);
-                        zoomFactorFromHeightRatio = (printAreaWidth / bmpImage.Height);
+                        zoomFactorFromWidthRatio = (printAreaHeight / bmpImage.Height);
+                        zoomFactorFromHeightRatio = (printAreaWidth / bmpImage.Width);
                     }
 
                 }

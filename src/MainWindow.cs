@@ -712,26 +712,26 @@ namespace EMapCamCoverage
                 url.Append(GOOGLEMAPQUERY);
                 // Each address part that is filled in is followed by ",+" except the zip code. For
                 // example, street "1 Main St", city "Springfield" and no state or zip give "1 Main
-                // St,+Springfield,+" between the query and its parameters. The parts are appended
-                // without URL escaping.
+                // St,+Springfield,+" between the query and its parameters. Each part is URL
+                // escaped, so a '#', '&' or space in it does not cut the query.
                 if (!string.IsNullOrEmpty(svstreet))
                 {
-                    url.Append(svstreet + ",+");
+                    url.Append(Uri.EscapeDataString(svstreet) + ",+");
                 }
 
                 if (!string.IsNullOrEmpty(svcity))
                 {
-                    url.Append(svcity + ",+");
+                    url.Append(Uri.EscapeDataString(svcity) + ",+");
                 }
 
                 if (!string.IsNullOrEmpty(svstate))
                 {
-                    url.Append(svstate + ",+");
+                    url.Append(Uri.EscapeDataString(svstate) + ",+");
                 }
 
                 if (!string.IsNullOrEmpty(svzip))
                 {
-                    url.Append(svzip);
+                    url.Append(Uri.EscapeDataString(svzip));
                 }
 
                 url.Append(GOOGLEMAPQUERY_PARAMS);
